@@ -1,0 +1,7 @@
+using System.Windows;
+using System.Windows.Controls;
+using MelviRix.Data.Core;
+
+namespace MelviRix.WPF.Controls.Monitor
+{
+}
