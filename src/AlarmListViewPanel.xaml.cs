@@ -5,7 +5,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
-using FastWpfGrid;
 using MelviRix.Data.Core;
 
 namespace MelviRix.WPF.Controls.Monitor

@@ -11,12 +11,6 @@ using MelviRix.Data.Core;
 
 namespace MelviRix.WPF.Controls.Monitor
 {
-    public interface ILVRTMarkTemplateManager
-    {
-        List<LVRTMarkTemplate> GetTemplates();
-        bool SaveTemplate(int id, string name, MarkLVRTParam param);
-    }
-
     public class LVRTMarkTemplate : INotifyPropertyChanged
     {
         private int _id;

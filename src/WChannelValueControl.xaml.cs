@@ -3,7 +3,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using MelviRix.WPF.CustomWindow;
 using System.Windows.Threading;
 
 using System.ComponentModel;

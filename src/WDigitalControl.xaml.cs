@@ -12,11 +12,6 @@ using System.Windows.Input;
 
 namespace MelviRix.WPF.Controls.Monitor
 {
-    /// <summary>
-    /// Carries the two cursor positions as sample numbers.
-    /// </summary>
-    public delegate void DigitalCursorChangedEvent(object source, long cursorA, long cursorB);
-
 	/// <summary>
 	/// WDigitalControl.xaml の相互作用ロジック
 	/// </summary>

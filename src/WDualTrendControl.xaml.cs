@@ -7,7 +7,6 @@ using System.Drawing;
 using System.IO;
 using MelviRix.Data.Core;
 using MelviRix.Graph.Trend;
-using WinControls.Graph;
 
 using WinColor = System.Windows.Media.Color;
 using Brushes = System.Windows.Media.Brushes;

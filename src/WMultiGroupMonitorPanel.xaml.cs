@@ -11,7 +11,6 @@ namespace MelviRix.WPF.Controls.Monitor
     using System.Windows.Media;
     using CustomWindow;
     using MelviRix.Data.Core;
-    using MelviRix.Data.Manager;
     using MelviRix.Graph.Trend;
     using MelviRix.Wpf.Controls;
     using Image = System.Drawing.Image;

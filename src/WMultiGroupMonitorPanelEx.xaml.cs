@@ -13,11 +13,8 @@ using MelviRix.Platform;
 using MelviRix.Data.Core;
 using MelviRix.Graph.Trend;
 using MelviRix.Wpf.Controls;
-using MelviRix.Winform.Controls;
 
 namespace MelviRix.WPF.Controls.Monitor {
-	public delegate void TrendCursorChangedEvent (object sender, long cursorA, long cursorB);
-	public delegate void ViewRangeChangedHandler(object sender, long rangeA, long rangeB);
 
 	public partial class WMultiGroupMonitorPanelEx : UserControl, INotifyPropertyChanged {
 		

@@ -21,18 +21,6 @@ using Color = System.Windows.Media.Color;
 
 namespace MelviRix.WPF.Controls.Monitor
 {
-    public delegate bool AppendMarkEventHandler(object sender,
-        int monitorGroupNo, long dataNo, long groupMask, string mark);
-
-    public delegate bool UpdateMarkEventHandler(object sender,
-        int monitorGroupNo, MarkBase mark, long dataNo, string param);
-
-    public delegate bool DeleteMarkEventHandler(object sender,
-        int monitorGroupNo, int groupNo, long start, long end);
-
-    public delegate void SelectedGroupChanged(
-        object sender, int selectGroupIndex);
-
     public partial class WMultiIntervalMonitorPanel : UserControl, INotifyPropertyChanged
     {
         /// <summary>

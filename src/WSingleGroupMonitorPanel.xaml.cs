@@ -6,7 +6,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using MelviRix.Data.Core;
 using MelviRix.Graph.Trend;
-using MelviRix.WPF.Controls.Trend;
 
 namespace MelviRix.WPF.Controls.Monitor
 {

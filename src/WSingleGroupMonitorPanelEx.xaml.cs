@@ -5,15 +5,8 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media.Imaging;
-using MelviRix.AlarmStatus.Common;
 using MelviRix.Data.Core;
 using MelviRix.Graph.Trend;
-using MelviRix.ViewUtility.BarMonitor;
-using MelviRix.ViewUtility.Digital;
-using MelviRix.ViewUtility.Tabular;
-using MelviRix.WPF.Controls.Common;
-using MelviRix.WPF.Controls.Trend;
-using MelviRix.WPF.VirtualData;
 using WpfGraphics = System.Windows.Media;
 
 namespace MelviRix.WPF.Controls.Monitor

@@ -1,7 +1,6 @@
 using MelviRix.Data;
 using MelviRix.Data.Core;
 using MelviRix.Graph.Trend;
-using MelviRix.Utility.DataStruct;
 using MelviRix.WPF.Controls;
 using System;
 using System.Drawing;

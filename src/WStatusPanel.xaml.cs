@@ -1,7 +1,5 @@
 using MelviRix.Data.Core;
 using MelviRix.Graph.Trend;
-using MelviRix.Utility.DataStruct;
-using MelviRix.WPF.Controls.ScreenContainers;
 using System;
 using System.ComponentModel;
 using System.Windows;

@@ -6,7 +6,6 @@ using System.Windows.Media;
 using Newtonsoft.Json;
 
 using MelviRix.Data.Core;
-using MelviRix.Data.Provider;
 using MelviRix.Graph.Trend;
 
 using System.Windows.Interop;
