@@ -38,7 +38,7 @@ namespace MelviRix.WPF.Controls.Monitor
                     }
                     else
                     {
-                        strDiff = DataHelper.ConvertValueToString(DiffValue, DataStatus.Valid, CursorA.DeciPos, CursorA.Unit);
+                        strDiff = DataHelper.ConvertValueToString(DiffValue, DataStatus.Normal, CursorA.DeciPos, CursorA.Unit);
                     }
                 }
                 return strDiff;

@@ -115,11 +115,9 @@ namespace MelviRix.WPF.Controls.Monitor
                 if (displaySetting.timeMode == 0) {
                     dateTimeStr = string.Format("{0:yyyy/MM/dd HH:mm:ss.fff}", dataTime);
                 } else {
-                    // The interval is truncated to whole milliseconds before multiplying, e.g.
-                    // interval 0.0015 and dataNo 1000 give 1 ms times 1000 = 1000 ms, not 1500.
-                    // With dataNo -1 the result is negative.
-                    long mSeconda = (int)(interval * 1000.0) * dataNo;
-                    TimeSpan ts = TimeSpan.FromMilliseconds(mSeconda);
+                    // Interval times dataNo, rounded to whole ticks, e.g. interval 0.0015 and
+                    // dataNo 1000 give 1500 ms. With dataNo -1 the result is negative.
+                    TimeSpan ts = TimeSpan.FromTicks((long)Math.Round(interval * TimeSpan.TicksPerSecond * dataNo));
                     // The hh format wraps past 24 hours because days are not shown, and
                     // milliseconds follow a space rather than a dot.
                     dateTimeStr = ts.ToString(@"hh\:mm\:ss") + " " + ts.Milliseconds.ToString("000");
@@ -148,7 +146,7 @@ namespace MelviRix.WPF.Controls.Monitor
                     // Without auto-conversion a non-normal state replaces the number with its
                     // label; with it, DataHelper receives the state and decides.
                     if (!displaySetting.dimensionAutoConvert) {
-                        if (st != DataStatus.None) {
+                        if (st != DataStatus.Normal) {
                             valueStr = DataStatusHelper.GetStatusLabel(st);
                         }
                         else {
@@ -176,7 +174,7 @@ namespace MelviRix.WPF.Controls.Monitor
                         string format = $"F{tagInfo.decimalPoint}";
                         maxValueString = maxValue.ToString(format);
                     } else {
-                        maxValueString = DataHelper.ConvertValueToString(maxValue, DataStatus.None, (int)tagInfo.decimalPoint, tagInfo.channelInfo.unit);
+                        maxValueString = DataHelper.ConvertValueToString(maxValue, DataStatus.Normal, (int)tagInfo.decimalPoint, tagInfo.channelInfo.unit);
                     }
                 } else if (maxValue == double.MaxValue) {
                     maxValueString = DataStatusHelper.GetStatusLabel(DataStatus.OverMax);
@@ -195,7 +193,7 @@ namespace MelviRix.WPF.Controls.Monitor
                         string format = $"F{tagInfo.decimalPoint}";
                         minValueString = minValue.ToString(format);
                     } else {
-                        minValueString = DataHelper.ConvertValueToString(minValue, DataStatus.None, (int)tagInfo.decimalPoint, tagInfo.channelInfo.unit);
+                        minValueString = DataHelper.ConvertValueToString(minValue, DataStatus.Normal, (int)tagInfo.decimalPoint, tagInfo.channelInfo.unit);
                     }
                 } else if (minValue == double.MinValue) {
                     minValueString = DataStatusHelper.GetStatusLabel(DataStatus.UnderMin);
@@ -288,9 +286,9 @@ namespace MelviRix.WPF.Controls.Monitor
             OnPropertyChanged("DataTime");
             OnPropertyChanged("ValueString");
 
-            // Lamps are renotified only when the status changed and alarms are shown. After alarms
-            // are switched on, lamps keep old colors until the status changes again.
-            if (statusChanged && displaySetting.showAlarm) {
+            // Lamps are renotified on every status change, also while alarms are hidden, so they
+            // show the right colors as soon as alarms are switched on.
+            if (statusChanged) {
                 OnPropertyChanged("Alarm01ColorBrush");
                 OnPropertyChanged("Alarm02ColorBrush");
                 OnPropertyChanged("Alarm03ColorBrush");
