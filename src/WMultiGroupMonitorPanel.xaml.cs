@@ -272,6 +272,8 @@ namespace MelviRix.WPF.Controls.Monitor
                     };
                     monitor.MarkValueChanged += OnMarkValueChanged;
                     monitor.MarkActivated += OnSettingMark;
+                    monitor.PauseOnEvent += (sender, args) => PauseOnEvent?.Invoke(sender, args);
+                    monitor.PauseOffEvent += (sender, args) => PauseOffEvent?.Invoke(sender, args);
                     // Range changes are re-raised with the group's trend control as sender and its
                     // group number.
                     monitor.ViewRangeChangedEvent += (rangeA, rangeB) =>
@@ -977,7 +979,7 @@ namespace MelviRix.WPF.Controls.Monitor
             var monitor = GetFocusMonitor();
             if (monitor != null)
             {
-                int groupMask = (1 << monitor.GroupNo);
+                long groupMask = (1L << monitor.GroupNo);
                 long cursorA, cursorB;
                 monitor.GetCursor(out cursorA, out cursorB);
 
@@ -997,7 +999,7 @@ namespace MelviRix.WPF.Controls.Monitor
             for (int n = 0; n < tabControlGroupMonitor.Items.Count; n++)
             {
                 var groupMonitor = (tabControlGroupMonitor.Items[n] as TabItem).Content as WSingleGroupMonitorPanel;
-                int groupMask = (1 << groupMonitor.GroupNo);
+                long groupMask = (1L << groupMonitor.GroupNo);
 
                 if (AppendMarkEvent != null)
                 {

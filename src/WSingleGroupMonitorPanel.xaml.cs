@@ -339,7 +339,7 @@ namespace MelviRix.WPF.Controls.Monitor
       trend.DeleteMark( mark );
     }
     
-    public void SetYAxisZone( Trend.TrendZone zoneType )
+    public void SetYAxisZone( TrendZone zoneType )
     {
       trend.SetYAxisZone( zoneType );
     }
@@ -402,7 +402,7 @@ namespace MelviRix.WPF.Controls.Monitor
       trend.HideCursor();
     }
 
-    public void SetLineWidth( Trend.TrendLineSize lineSize )
+    public void SetLineWidth( TrendLineSize lineSize )
     {
       this.trend.SetLineWidth( lineSize );
     }
@@ -497,9 +497,9 @@ namespace MelviRix.WPF.Controls.Monitor
     {
       if( trendVisible && digitalVisible )
       {
-        // Vertical places the panes side by side in columns 0 and 2 with a 2 px gap. Each pane is
-        // at least 100 px wide.
-        if( o == System.Windows.Controls.Orientation.Vertical )
+        // Horizontal places the panes side by side in columns 0 and 2 with a 2 px gap. Each pane
+        // is at least 100 px wide.
+        if( o == System.Windows.Controls.Orientation.Horizontal )
         {
           this.row01.Height = new GridLength( 1, GridUnitType.Star );
           this.row01.MinHeight = 0.0;
@@ -520,7 +520,7 @@ namespace MelviRix.WPF.Controls.Monitor
         }
         else
         {
-          // Horizontal stacks the trend above the digital readout in rows 0 and 2. Each pane is at
+          // Vertical stacks the trend above the digital readout in rows 0 and 2. Each pane is at
           // least 100 px high.
           this.row01.Height = new GridLength( TrendRatio, GridUnitType.Star );
           this.row01.MinHeight = 100.0;
@@ -589,8 +589,8 @@ namespace MelviRix.WPF.Controls.Monitor
         this.col03.MinWidth = 0.0;
       }
 
-      // splitterH sits in row 1, column 0, but it is shown for the Vertical layout, where the 2 px
-      // gap is in column 1. splitterV follows the opposite pairing.
+      // splitterH sits in row 1, the 2 px gap of the stacked Vertical layout. splitterV sits in
+      // column 1, the gap of the side-by-side Horizontal layout.
       splitterH.Visibility = ( o == System.Windows.Controls.Orientation.Vertical && trendVisible && digitalVisible ) ? Visibility.Visible : Visibility.Collapsed;
       splitterV.Visibility = ( o == System.Windows.Controls.Orientation.Horizontal && trendVisible && digitalVisible ) ? Visibility.Visible : Visibility.Collapsed;
     }

@@ -199,12 +199,11 @@ namespace MelviRix.WPF.Controls.Monitor
 
         /// <summary>
         /// The mark is forwarded only if group is -1 or its bit for this control's group number is
-        /// set. For example, groupNo 2 tests bit 4. The shift is done in int, so a groupNo of 31 or
-        /// more does not reach the intended bit.
+        /// set. For example, groupNo 2 tests bit 4.
         /// </summary>
         public void AppendMark(int markNo, long group, string mark, bool flush = true)
         {
-            long g = 1 << groupNo;
+            long g = 1L << groupNo;
             if (group == -1 || (group & g) > 0)
             {
                 monitor.AppendMark(markNo, group, mark, flush);
@@ -213,7 +212,7 @@ namespace MelviRix.WPF.Controls.Monitor
 
         public void AppendMark(int markNo, long group, long dataNo, string mark, bool flush = true)
         {
-            long g = 1 << groupNo;
+            long g = 1L << groupNo;
             if (group == -1 || (group & g) > 0)
             {
                 monitor.AppendMark(markNo, group, dataNo, mark, flush);
@@ -232,7 +231,7 @@ namespace MelviRix.WPF.Controls.Monitor
 
         public void SetYAxisZone(TrendZone zoneType)
         {
-            monitor.SetYAxisZone(zoneType);
+            monitor.SetYAxisZone((int)zoneType);
         }
 
         public void ZoomInYAxis()
@@ -653,7 +652,7 @@ namespace MelviRix.WPF.Controls.Monitor
                     if (channel != null)
                     {
                         double valueMin = 0.0, valueMax = 0.0;
-                        DataStatus status = DataStatus.NORMAL;
+                        DataStatus status = DataStatus.Normal;
                         byte alarmInfo = 0x00;
                         if (!isScrollRight)
                         {
@@ -674,12 +673,12 @@ namespace MelviRix.WPF.Controls.Monitor
                         {
                             // NaN, infinities and the sentinel extremes are excluded so they
                             // cannot pin the scale to an unusable range.
-                            if (validStatus == DataStatus.NORMAL && valueMin < minArray[ws.yAxis.no] && !double.IsNaN(valueMin) && valueMin != double.MinValue && valueMin != double.MaxValue && !double.IsInfinity(valueMin))
+                            if (validStatus == DataStatus.Normal && valueMin < minArray[ws.yAxis.no] && !double.IsNaN(valueMin) && valueMin != double.MinValue && valueMin != double.MaxValue && !double.IsInfinity(valueMin))
                             {
                                 minArray[ws.yAxis.no] = valueMin;
                             }
 
-                            if (invalidStatus == DataStatus.NORMAL && valueMax > maxArray[ws.yAxis.no] && !double.IsNaN(valueMax) && valueMax != double.MinValue && valueMax != double.MaxValue && !double.IsInfinity(valueMax))
+                            if (invalidStatus == DataStatus.Normal && valueMax > maxArray[ws.yAxis.no] && !double.IsNaN(valueMax) && valueMax != double.MinValue && valueMax != double.MaxValue && !double.IsInfinity(valueMax))
                             {
                                 maxArray[ws.yAxis.no] = valueMax;
                             }

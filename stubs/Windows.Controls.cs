@@ -251,22 +251,9 @@ namespace MelviRix.Windows.Controls
         }
     }
 
-    public class AnalogMonitor : Control
+    // The same plain stand-in as the digital monitor: its callers use the same members.
+    public class AnalogMonitor : DigitalMonitor
     {
-        public event MouseEventHandler MouseDownEventHandler;
-
-        // Nothing is read back from this monitor: what it is given only changes its drawing.
-        public void Setup(IDataProvider dataProvider, DisplaySetting setting, int groupNo) { }
-        public void UpdateSetting(DisplaySetting setting, int groupNo, bool flush = true) { }
-        public void Start() { }
-        public void Stop() { }
-        public void UpdateData(bool flush = true) { }
-        public void UpdateCursor(long cursorA, long cursorB) { }
-
-        public Image GetImage()
-        {
-            return TrendMonitor.BlankImage(this);
-        }
     }
 #pragma warning restore CS0067
 }
