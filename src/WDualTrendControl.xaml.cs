@@ -82,6 +82,10 @@ namespace MelviRix.WPF.Controls.Monitor
         /// </summary>
         public TrendCursorChangedEvent CursorChangedEvent;
         /// <summary>
+        /// UserControl_Loadedでカーソルの転送ハンドラーを登録済みならtrue
+        /// </summary>
+        private bool cursorForwardingAdded;
+        /// <summary>
         /// トレンドにフォーカスが変化したときのイベント
         /// </summary>
         public EventHandler TrendFocusChanged;
@@ -136,8 +140,9 @@ namespace MelviRix.WPF.Controls.Monitor
             // trendMain has at this point, so it must come after the += above.
             trendSub.MarkActivated = trendMain.MarkActivated;
 
-            // A changed mark is written to both display settings, whichever trend it came from. A
-            // null setting, or a sender that is not a MarkBase, is skipped.
+            // A changed mark is written to both display settings, whichever trend it came from, and
+            // passed on through MarkValueChanged. A null setting, or a sender that is not a
+            // MarkBase, is skipped.
             trendMain.MarkValueChanged += (s, e) =>
             {
                 if (mainDisplaySetting != null)
@@ -156,6 +161,10 @@ namespace MelviRix.WPF.Controls.Monitor
                         subDisplaySetting.AddMark(mark.GetDataMark());
                     }
                 }
+                if (MarkValueChanged != null)
+                {
+                    MarkValueChanged(s, e);
+                }
             };
             // The sub trend reuses the same handler, so marks stay in step in both settings.
             trendSub.MarkValueChanged += trendMain.MarkValueChanged;
@@ -164,6 +173,10 @@ namespace MelviRix.WPF.Controls.Monitor
             {
                 OnViewRangeChanged(trendMain, rangeA, rangeB);
             };
+
+            // A click on a trend gives it the focus, so the toolbar acts on that trend.
+            trendMain.MouseDownEventHandler += (s, e) => OnTrendFocused(trendMain, null);
+            trendSub.MouseDownEventHandler += (s, e) => OnTrendFocused(trendSub, null);
         }
         /// <summary>
         /// 初期化する
@@ -725,7 +738,11 @@ namespace MelviRix.WPF.Controls.Monitor
                     using (Stream stream = new MemoryStream())
                     {
                         encoder.Save(stream);
-                        imageAB = System.Drawing.Image.FromStream(stream);
+                        // GDI+ needs the stream for the decoded image's lifetime, so a copy is kept.
+                        using (System.Drawing.Image decoded = System.Drawing.Image.FromStream(stream))
+                        {
+                            imageAB = new Bitmap(decoded);
+                        }
                         using (Graphics g = Graphics.FromImage(imageAB))
                         {
                             g.DrawImage(imageA, 0, 0);
@@ -805,6 +822,13 @@ namespace MelviRix.WPF.Controls.Monitor
         /// <param name="e"></param>
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
+            // Loaded comes again on every tab switch, so the forwarding handlers are added only
+            // on the first one.
+            if (cursorForwardingAdded)
+            {
+                return;
+            }
+            cursorForwardingAdded = true;
             //マウスのイベントを登録する．
             trendMain.CursorChangedEvent += (s, cursorA, cursorB) =>
             {
@@ -947,8 +971,16 @@ namespace MelviRix.WPF.Controls.Monitor
                 WaveSetting wave = group.waves[i];
                 if (wave.use == true)
                 {
-                    int chNo = (int)wave.logicalChNo;
-                    IChannel channel = this.dataProvider.GetChannel(chNo);
+                    // The channel is the one whose tag carries the wave's logical channel number.
+                    IChannel channel = null;
+                    for (int ch = 0; ch < this.dataProvider.TagNum && channel == null; ch++)
+                    {
+                        IChannel channelTemp = this.dataProvider.GetChannel(ch);
+                        if (channelTemp != null && channelTemp.GetTagInfo().channelInfo.no == wave.logicalChNo)
+                        {
+                            channel = channelTemp;
+                        }
+                    }
                     if (channel != null)
                     {
                         long t;

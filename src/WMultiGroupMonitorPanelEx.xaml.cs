@@ -116,6 +116,9 @@ namespace MelviRix.WPF.Controls.Monitor {
 				// viewSetting here is the parameter, not the field, so Setup throws for every used
 				// group when it is called without a view setting.
 				panel.SetMaxScale(viewSetting.mainTrendMaxScale, viewSetting.subTrendMaxScale);
+				// The saved auto X/Y state shown on the toggles is applied to the panel too.
+				panel.SetZoomAutoMode(viewSetting.isAutoX);
+				panel.SetYZoomAutoMode(viewSetting.isAutoY);
                 panel.CursorChangedEvent += delegate(object sender, long cursorA, long cursorB) {
                     if (CursorChangedEvent != null)
                         CursorChangedEvent(sender, cursorA, cursorB);
@@ -197,10 +200,11 @@ namespace MelviRix.WPF.Controls.Monitor {
 		}
 
 		public void GetViewSetting(GroupMonitorViewSetting setting) {
-			// Assigning to the parameter only rebinds the local name. The lines that follow
-			// therefore write into the stored viewSetting object, not into the caller's instance,
-			// unless the two are the same object.
-			setting = viewSetting;
+			// The caller's object is filled: the scales and layout from the stored view setting,
+			// the rest from the current panel state.
+			setting.mainTrendMaxScale = viewSetting.mainTrendMaxScale;
+			setting.subTrendMaxScale = viewSetting.subTrendMaxScale;
+			setting.realtimeMonitorType = viewSetting.realtimeMonitorType;
 			setting.trendDisplayRatio = trendRatio;
 			setting.digitalDisplayRatio = digitalRatio;
 			// The cast throws if either toggle is ever in its indeterminate (null) state.

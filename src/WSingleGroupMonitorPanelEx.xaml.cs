@@ -282,11 +282,13 @@ namespace MelviRix.WPF.Controls.Monitor
 					rtb.Render(this);
 					PngBitmapEncoder png = new PngBitmapEncoder();
 					png.Frames.Add(BitmapFrame.Create(rtb));
-					// The stream is disposed when this block ends while res was decoded from it,
-					// so res is used only inside the block here.
+					// GDI+ needs the stream for the decoded image's lifetime, so res is a copy
+					// made while the stream is open and stays usable after the block.
 					using (Stream s = new MemoryStream()) {
 						png.Save(s);			//Png形式でストリームに保存
-						res = System.Drawing.Image.FromStream(s);
+						using (System.Drawing.Image decoded = System.Drawing.Image.FromStream(s)) {
+							res = new Bitmap(decoded);
+						}
 
 						using (Graphics g = Graphics.FromImage(res)) {
 							g.DrawImage(trendImage, 0, 0);

@@ -38,6 +38,11 @@ namespace MelviRix.WPF.Controls.Monitor
         /// </summary>
         private WTrendControl[] trends;
         /// <summary>
+        /// Display group number shown in each slot, kept by Setup: with groups 0 and 2 in use,
+        /// slot 1 holds 2. Setting, marks, dialogs, line width and zone go through it.
+        /// </summary>
+        private int[] groupNos = new int[4];
+        /// <summary>
         /// Index into trends of the focused chart. It is -1 until a chart is focused, so every user
         /// of it checks the range first.
         /// </summary>
@@ -112,12 +117,13 @@ namespace MelviRix.WPF.Controls.Monitor
 			trend02.MouseDownEventHandler += (sender, args) => OnTrendFocused(trend02, null);
 			trend03.MouseDownEventHandler += (sender, args) => OnTrendFocused(trend03, null);
 			trend04.MouseDownEventHandler += (sender, args) => OnTrendFocused(trend04, null);
-            // Keeps each digital view in step with the chart in the same slot. The sender is cast
-            // to DisplaySetting, so a chart must raise this with its setting as the sender.
-            trend01.DispSettingChanged = (sender, args) => digital01.UpdateSetting((DisplaySetting)sender, 0, false);
-            trend02.DispSettingChanged = (sender, args) => digital02.UpdateSetting((DisplaySetting)sender, 1, false);
-            trend03.DispSettingChanged = (sender, args) => digital03.UpdateSetting((DisplaySetting)sender, 2, false);
-            trend04.DispSettingChanged = (sender, args) => digital04.UpdateSetting((DisplaySetting)sender, 3, false);
+            // Keeps each digital view in step with the chart in the same slot, on that slot's
+            // display group. The sender is cast to DisplaySetting, so a chart must raise this with
+            // its setting as the sender.
+            trend01.DispSettingChanged = (sender, args) => digital01.UpdateSetting((DisplaySetting)sender, groupNos[0], false);
+            trend02.DispSettingChanged = (sender, args) => digital02.UpdateSetting((DisplaySetting)sender, groupNos[1], false);
+            trend03.DispSettingChanged = (sender, args) => digital03.UpdateSetting((DisplaySetting)sender, groupNos[2], false);
+            trend04.DispSettingChanged = (sender, args) => digital04.UpdateSetting((DisplaySetting)sender, groupNos[3], false);
 
 			trends = new WTrendControl[4];
 	        trends[0] = trend01;
@@ -158,12 +164,9 @@ namespace MelviRix.WPF.Controls.Monitor
             };
             TrendCursorChangedEvent trendCursorChangedEventHandler = (s, cursorA, cursorB) =>
             {
-                foreach (WTrendControl trend in trends)
+                if (CursorChangedEvent != null)
                 {
-                    if (CursorChangedEvent != null)
-                    {
-                        CursorChangedEvent.Invoke(s, cursorA, cursorB);
-                    }
+                    CursorChangedEvent.Invoke(s, cursorA, cursorB);
                 }
             };
             foreach (WTrendControl trend in trends)
@@ -187,7 +190,8 @@ namespace MelviRix.WPF.Controls.Monitor
 
         /// <summary>
         /// Precondition: setting.groups has at least one element, because UpdateToolBar reads
-        /// groups[0]. Groups beyond the fourth used one are ignored, since only four slots exist.
+        /// slot 0's group. Groups beyond the fourth used one are ignored, since only four slots
+        /// exist.
         /// </summary>
         public void Setup(IDataProvider dataProvider, DisplaySetting setting, bool showDigital, bool historyMode = false)
         {
@@ -207,6 +211,7 @@ namespace MelviRix.WPF.Controls.Monitor
             ShowTrend(this, null);
 
             int index = 0;
+            groupNos = new int[trends.Length];
             // Example: if groups 0, 2 and 5 are in use, slots 0, 1 and 2 receive group indexes 0,
             // 2 and 5, and slot 3 is collapsed.
             for (int i = 0; i < setting.groups.Length; i++)
@@ -215,6 +220,7 @@ namespace MelviRix.WPF.Controls.Monitor
                 {
                     trends[index].Visibility = Visibility.Visible;
                     trends[index].Setup(dataProvider, setting, i);
+                    groupNos[index] = i;
                     trends[index].IsHistoryWave = historyMode;
                     trends[index].SetZoomAutoMode(setting.autoX);
                     trends[index].SetYZoomAutoMode(setting.autoY);
@@ -262,8 +268,8 @@ namespace MelviRix.WPF.Controls.Monitor
 			focusDigitalIndex = -1;
 			OnDigitalFocused(digitals[0], null);
 
-            // The zone and line-width buttons reflect groups[0]. The handlers write one value to
-            // every visible group, so groups[0] represents all of them.
+            // The zone and line-width buttons reflect slot 0's group. The handlers write one value
+            // to every visible group, so that group represents all of them.
             UpdateToolBar();
         }
 
@@ -321,17 +327,17 @@ namespace MelviRix.WPF.Controls.Monitor
         }
 
         /// <summary>
-        /// The index passed along is the slot index i, the same value the DispSettingChanged
-        /// handlers give the digital views.
+        /// The index passed along is slot i's display group, the same value the
+        /// DispSettingChanged handlers give the digital views.
         /// </summary>
         public void UpdateSetting(DisplaySetting setting)
         {
             for (int i = 0; i < trends.Length; ++i)
             {
                 if (trends[i].Visibility == Visibility.Visible)
-                    trends[i].UpdateSetting(setting, i, true);
+                    trends[i].UpdateSetting(setting, groupNos[i], true);
                 if (digitals[i].Visibility == Visibility.Visible)
-                    digitals[i].UpdateSetting(setting, i, true);
+                    digitals[i].UpdateSetting(setting, groupNos[i], true);
             }
         }
 
@@ -454,8 +460,8 @@ namespace MelviRix.WPF.Controls.Monitor
 
         /// <summary>
         /// A groupMask of -1 means every visible chart. Each chart then gets a mask with only its
-        /// own bit set. The loop stops at the first collapsed slot, which works because visible
-        /// slots are contiguous from 0.
+        /// own group's bit set. The loop stops at the first collapsed slot, which works because
+        /// visible slots are contiguous from 0.
         /// </summary>
         public void AppendMark(DataMark mark)
         {
@@ -463,7 +469,7 @@ namespace MelviRix.WPF.Controls.Monitor
             {
                 for (int i = 0; i < this.trends.Length && this.trends[i].Visibility == Visibility.Visible; i++)
                 {
-                    long mask = 1L << i;
+                    long mask = 1L << groupNos[i];
                     this.trends[i].AppendMark(mark.MarkNo, mask, mark.dataNo, mark.label, true);
                 }
             }
@@ -471,10 +477,10 @@ namespace MelviRix.WPF.Controls.Monitor
             {
                 for (int i = 0; i < this.trends.Length; i++)
                 {
-                    // Shift binds tighter than &, so this tests bit i of groupMask. Example: a
-                    // mask of 0b0101 reaches slots 0 and 2, and each of those receives the full
-                    // mask.
-                    if ((1L << i & mark.groupMask) > 0)
+                    // Shift binds tighter than &, so this tests the bit of slot i's group in
+                    // groupMask. Example: with groups 0 and 2 in slots 0 and 1, a mask of 0b0101
+                    // reaches slots 0 and 1, and each of those receives the full mask.
+                    if ((1L << groupNos[i] & mark.groupMask) > 0)
                     {
                         this.trends[i].AppendMark(mark.MarkNo, mark.groupMask, mark.dataNo, mark.label, true);
                     }
@@ -483,13 +489,17 @@ namespace MelviRix.WPF.Controls.Monitor
         }
 
         /// <summary>
-        /// monitorGroupNo is not used. groupNo is a slot index, and collapsed slots are ignored.
+        /// monitorGroupNo is not used. groupNo is a display group: the visible slot showing it
+        /// deletes the range, and collapsed slots are ignored.
         /// </summary>
         public void DeleteMark(int monitorGroupNo, int groupNo, long start, long end)
         {
-            if (groupNo >= 0 && groupNo < this.trends.Length && this.trends[groupNo].Visibility == Visibility.Visible)
+            for (int i = 0; i < this.trends.Length; i++)
             {
-                this.trends[groupNo].DeleteMark(start, end);
+                if (groupNos[i] == groupNo && this.trends[i].Visibility == Visibility.Visible)
+                {
+                    this.trends[i].DeleteMark(start, end);
+                }
             }
         }
 
@@ -750,11 +760,12 @@ namespace MelviRix.WPF.Controls.Monitor
 
         /// <summary>
         /// Forces the trend view with all trend tools, and removes the view switch buttons. Only
-        /// the maximize button is left showing. IsTrend is not changed here.
+        /// the maximize button is left showing. IsTrend is set so UpdateData refreshes the trends.
         /// </summary>
         public void DisableDigitalMonitor()
         {
             trendPanel.Visibility = Visibility.Visible;
+            this.IsTrend = true;
 
             digitalPanel.Visibility = Visibility.Collapsed;
 
@@ -900,7 +911,7 @@ namespace MelviRix.WPF.Controls.Monitor
 
         /// <summary>
         /// Any unknown source falls back to Small. The value is also stored in the setting of each
-        /// visible group, indexed by slot.
+        /// visible slot's display group.
         /// </summary>
         private void OnSelectLineSize(object sender, RoutedEventArgs e)
         {
@@ -927,7 +938,7 @@ namespace MelviRix.WPF.Controls.Monitor
                 if (trends[i].Visibility == Visibility.Visible)
                 {
                     trends[i].SetLineWidth(size);
-                    displaySetting.groups[i].lineWidth = (int)size;
+                    displaySetting.groups[groupNos[i]].lineWidth = (int)size;
                 }
             }
 
@@ -967,7 +978,7 @@ namespace MelviRix.WPF.Controls.Monitor
                 if (trends[i].Visibility == Visibility.Visible)
                 {
                     trends[i].SetYAxisZone(zone);
-                    displaySetting.groups[i].zoneMode = (int)zone;
+                    displaySetting.groups[groupNos[i]].zoneMode = (int)zone;
                 }
             }
             if (focusTrendIndex >= 0 && focusTrendIndex < trends.Length)
@@ -1098,8 +1109,8 @@ namespace MelviRix.WPF.Controls.Monitor
             // Nothing happens without a focused chart and non-empty text.
             if (focusTrendIndex >= 0 && focusTrendIndex < trends.Length && tbMark.Text.Length > 0)
             {
-                // A mask with only the focused slot's bit set. Example: slot 2 gives 0b100.
-                long mask = 1L << focusTrendIndex;
+                // A mask with only the focused slot's group bit set. Example: group 2 gives 0b100.
+                long mask = 1L << groupNos[focusTrendIndex];
                 long cursorA;
                 long cursorB;
                 trends[focusTrendIndex].GetCursor(out cursorA, out cursorB);
@@ -1136,7 +1147,7 @@ namespace MelviRix.WPF.Controls.Monitor
                             cursorA = dataProvider.NextNo - 1;
                         }
 
-                        long mask = 1L << i;
+                        long mask = 1L << groupNos[i];
                         if (AppendMarkEvent != null)
                         {
                             AppendMarkEvent(this, 0, cursorA, mask, tbMark.Text);
@@ -1150,7 +1161,7 @@ namespace MelviRix.WPF.Controls.Monitor
         {
             if (focusTrendIndex >= 0 && focusTrendIndex < trends.Length)
             {
-                var waveIndexes = displaySetting.groups[focusTrendIndex].waves.ToList().FindAll(item => item.use)
+                var waveIndexes = displaySetting.groups[groupNos[focusTrendIndex]].waves.ToList().FindAll(item => item.use)
                 .Select(item => item.index).ToList();
                 // The remembered wave number is reset to the first used wave of the focused group
                 // when it is not one of them, and to 0 when the group uses no wave.
@@ -1168,7 +1179,7 @@ namespace MelviRix.WPF.Controls.Monitor
                 bool showValue = MarkNoteSettingPanel.stcShowValue;
                 bool showTime = MarkNoteSettingPanel.stcShowTime;
 
-                long mask = 1L << focusTrendIndex;
+                long mask = 1L << groupNos[focusTrendIndex];
                 long cursorA;
                 long cursorB;
                 trends[focusTrendIndex].GetCursor(out cursorA, out cursorB);
@@ -1195,7 +1206,7 @@ namespace MelviRix.WPF.Controls.Monitor
                 bool showRange = true;
                 bool showTime= true;
 
-                long mask = 1L << focusTrendIndex;
+                long mask = 1L << groupNos[focusTrendIndex];
                 long cursorA;
                 long cursorB;
                 trends[focusTrendIndex].GetCursor(out cursorA, out cursorB);
@@ -1301,7 +1312,7 @@ namespace MelviRix.WPF.Controls.Monitor
                 ref showChNo, ref showChName, ref showValue, ref showTime))
             {
                 // The wave list comes from the focused group, not from the mark's own group data.
-                var waves = displaySetting.groups[focusTrendIndex].waves.ToList().FindAll(item => item.use);
+                var waves = displaySetting.groups[groupNos[focusTrendIndex]].waves.ToList().FindAll(item => item.use);
                 var panel = new MarkNoteSettingPanel(dataProvider.Tags, waves, waveNo, text,
                     showChNo, showChName, showValue, showTime);
                 bool? dialogResult = new CustomWindow.CustomDialog(Application.Current.MainWindow, Resource.IDS_SingleMarkSetting, true, panel, sender0 =>
@@ -1370,7 +1381,7 @@ namespace MelviRix.WPF.Controls.Monitor
         {
             if (focusTrendIndex >= 0 && focusTrendIndex < trends.Length)
             {
-                var waveIndexes = displaySetting.groups[focusTrendIndex].waves.ToList().FindAll(item => item.use)
+                var waveIndexes = displaySetting.groups[groupNos[focusTrendIndex]].waves.ToList().FindAll(item => item.use)
                     .Select(item => item.index).ToList();
                 if (!waveIndexes.Exists(item => item == MarkVerticalSettingPanel.stcWaveNo))
                     MarkVerticalSettingPanel.stcWaveNo = waveIndexes.Count > 0 ? waveIndexes[0] : 0;
@@ -1381,7 +1392,7 @@ namespace MelviRix.WPF.Controls.Monitor
                 string text = tbMark.Text;
                 bool showDiff = true;
 
-                long mask = 1L << focusTrendIndex;
+                long mask = 1L << groupNos[focusTrendIndex];
                 long cursorA;
                 long cursorB;
                 trends[focusTrendIndex].GetCursor(out cursorA, out cursorB);
@@ -1421,7 +1432,7 @@ namespace MelviRix.WPF.Controls.Monitor
 
             if (DataMarkHelper.TryParseMarkVerticalParam(markVertical.Param, out waveNo, out yMin, out yMax, out text, out showDiff))
             {
-                var waves = displaySetting.groups[focusTrendIndex].waves.ToList().FindAll(item => item.use);
+                var waves = displaySetting.groups[groupNos[focusTrendIndex]].waves.ToList().FindAll(item => item.use);
                 var panel = new MarkVerticalSettingPanel(dataProvider.Tags, waves, waveNo, text, showDiff);
                 string changeText = "";
                 bool changeShowDiff = true;
@@ -1451,7 +1462,7 @@ namespace MelviRix.WPF.Controls.Monitor
         {
             if (focusTrendIndex >= 0 && focusTrendIndex < trends.Length)
             {
-                long mask = 1L << focusTrendIndex;
+                long mask = 1L << groupNos[focusTrendIndex];
                 long cursorA;
                 long cursorB;
                 trends[focusTrendIndex].GetCursor(out cursorA, out cursorB);
@@ -1546,7 +1557,7 @@ namespace MelviRix.WPF.Controls.Monitor
 
                 if (DeleteMarkEvent != null)
                 {
-                    DeleteMarkEvent(this, 0, focusTrendIndex, start, end);
+                    DeleteMarkEvent(this, 0, groupNos[focusTrendIndex], start, end);
                 }
             }
         }
@@ -1871,7 +1882,7 @@ namespace MelviRix.WPF.Controls.Monitor
             {
                 if (this.trends[i].Visibility == Visibility.Visible)
                 {
-                    long mask = 1L << i;
+                    long mask = 1L << groupNos[i];
                     if ((mark.Group & mask) > 0)
                     {
                         this.trends[i].UpdateMark(mark, dataNo, param);
@@ -1924,17 +1935,17 @@ namespace MelviRix.WPF.Controls.Monitor
         }
 
         /// <summary>
-        /// groups[0] represents all groups, because line width is always applied to every visible
-        /// group together.
+        /// Slot 0's group represents all groups, because line width is always applied to every
+        /// visible group together.
         /// </summary>
         public TrendLineSize GetTrendLineSize()
         {
-            return (TrendLineSize) this.displaySetting.groups[0].lineWidth;
+            return (TrendLineSize) this.displaySetting.groups[groupNos[0]].lineWidth;
         }
 
         public TrendZone GetSelectedZoneType()
         {
-            return (TrendZone)this.displaySetting.groups[0].zoneMode;
+            return (TrendZone)this.displaySetting.groups[groupNos[0]].zoneMode;
         }
         #endregion
 

@@ -104,6 +104,10 @@ namespace MelviRix.WPF.Controls.Monitor
 
             ShowMarkTool = true;
             ShowDetailSettingTool = false;
+
+            // A click on a trend gives it the focus, so the toolbar acts on that trend.
+            trendMain.MouseDownEventHandler += (s, args) => OnTrendFocused(trendMain, null);
+            trendSub.MouseDownEventHandler += (s, args) => OnTrendFocused(trendSub, null);
         }
 
         /// <summary>
