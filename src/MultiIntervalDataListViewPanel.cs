@@ -87,11 +87,9 @@ namespace MelviRix.WPF.Controls.Monitor
                                 cDef.Width = new GridLength(1, GridUnitType.Star);
                                 grid.ColumnDefinitions.Add(cDef);
 
-                                // The column is the monitor group index, not the count of panels
-                                // added so far, so a skipped group leaves its column index unused
-                                // and later panels go past the added definitions. WPF places such
-                                // a panel in the last column.
-                                panel.SetValue(Grid.ColumnProperty, monitorGroupIndex);
+                                // The column is the count of columns made so far, so a skipped
+                                // group leaves no gap.
+                                panel.SetValue(Grid.ColumnProperty, grid.ColumnDefinitions.Count - 1);
                                 panel.SetValue(Grid.RowProperty, 0);
                                 panel.SetValue(FrameworkElement.HorizontalAlignmentProperty, HorizontalAlignment.Stretch);
                                 panel.SetValue(FrameworkElement.VerticalAlignmentProperty, VerticalAlignment.Stretch);

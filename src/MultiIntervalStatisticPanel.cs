@@ -79,9 +79,9 @@ namespace MelviRix.WPF.Controls.Monitor
                         cDef.Width = new GridLength(1, GridUnitType.Star);
                         grid.ColumnDefinitions.Add(cDef);
 
-                        // As in the list panel, the column is the result index, so a null result
-                        // before a valid one shifts it past the added definitions.
-                        panel.SetValue(Grid.ColumnProperty, i);
+                        // The column is the count of columns made so far, so null results leave
+                        // no gap.
+                        panel.SetValue(Grid.ColumnProperty, grid.ColumnDefinitions.Count - 1);
                         panel.SetValue(Grid.RowProperty, 0);
                         panel.SetValue(FrameworkElement.HorizontalAlignmentProperty, HorizontalAlignment.Stretch);
                         panel.SetValue(FrameworkElement.VerticalAlignmentProperty, VerticalAlignment.Stretch);

@@ -14,8 +14,8 @@ namespace MelviRix.WPF.Controls.Monitor
     internal class PrintPageManager
     {
         /// <summary>
-        /// A single cursor used by GetNextPage/HasMorePage; PreparePrintPages resets it to 0 but
-        /// does not clear printPageList, so a second call appends to the earlier pages.
+        /// A single cursor used by GetNextPage/HasMorePage; PreparePrintPages resets it to 0 and
+        /// clears printPageList, so a second call starts the pages afresh.
         /// </summary>
         private int pageIndex = 0;
         private List<PrintPage> printPageList = new List<PrintPage>();
@@ -77,6 +77,7 @@ namespace MelviRix.WPF.Controls.Monitor
             // null panel skips that monitor group.
             int index = 0;
             this.pageIndex = 0;
+            printPageList.Clear();
             for (int i = 0; i < monitorGroups.Count; i++)
             {
                 if (panels[i] != null)

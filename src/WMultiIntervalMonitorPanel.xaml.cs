@@ -530,7 +530,11 @@ namespace MelviRix.WPF.Controls.Monitor
                     using (Stream stream = new MemoryStream())
                     {
                         encoder.Save(stream);
-                        image = System.Drawing.Image.FromStream(stream);
+                        // GDI+ needs the stream for the decoded image's lifetime, so a copy is kept.
+                        using (System.Drawing.Image decoded = System.Drawing.Image.FromStream(stream))
+                        {
+                            image = new System.Drawing.Bitmap(decoded);
+                        }
                         using (System.Drawing.Graphics Gf = System.Drawing.Graphics.FromImage(image))
                         {
                             int h = 25;
@@ -592,7 +596,11 @@ namespace MelviRix.WPF.Controls.Monitor
                     using (Stream stream = new MemoryStream())
                     {
                         encoder.Save(stream);
-                        image = System.Drawing.Image.FromStream(stream);
+                        // GDI+ needs the stream for the decoded image's lifetime, so a copy is kept.
+                        using (System.Drawing.Image decoded = System.Drawing.Image.FromStream(stream))
+                        {
+                            image = new System.Drawing.Bitmap(decoded);
+                        }
                         using (System.Drawing.Graphics Gf = System.Drawing.Graphics.FromImage(image))
                         {
                             int h = 25;
@@ -794,11 +802,11 @@ namespace MelviRix.WPF.Controls.Monitor
                             }
                             else
                             {
-                                x1 = width;
+                                x1 = titlePoint.X + width * xRatio;
                                 // The statistic grid is right-aligned beside the cursor grid when
-                                // the space left, width minus the cursor grid's right edge,
-                                // exceeds its measured width. Otherwise it is placed under the
-                                // cursor grid.
+                                // the space left, the printable right edge minus the cursor grid's
+                                // right edge, exceeds its measured width. Otherwise it is placed
+                                // under the cursor grid.
                                 if (x1 - chDataRect.X - chDataRect.Width - measureRect.Width > 0 &&
                                     drawedStatusGrid)
                                 {
@@ -833,7 +841,7 @@ namespace MelviRix.WPF.Controls.Monitor
                         gird = 0;
                     }
 
-                    legendRect = this.DrawLegend(new PointF(x * xRatio, y * xRatio),
+                    legendRect = this.DrawLegend(new PointF(x * xRatio, y * yRatio),
                                 width * xRatio, gr, printPage.Info.DataProvider,
                                 printPage.Info.DisplaySetting, group.waves.Where(
                                     t => t.use && t.logicalChNo >= 0).ToList(), xRatio, yRatio);
@@ -841,7 +849,7 @@ namespace MelviRix.WPF.Controls.Monitor
                     // The trend is drawn only when more than 200 units (two inches) remain below
                     // the legend. Otherwise the page keeps the header and legend and uses the
                     // page's planned EndNo.
-                    if ((pages.PaperSize.Height - legendRect.Bottom / yRatio) > 200)
+                    if ((height - legendRect.Bottom / yRatio) > 200)
                     {
                         panel.Print(gr, xRatio, yRatio, Convert.ToInt32(x), Convert.ToInt32(y),
                             Convert.ToInt32((!pages.Landscape ?
@@ -1255,7 +1263,11 @@ namespace MelviRix.WPF.Controls.Monitor
                     using (Stream stream = new MemoryStream())
                     {
                         encoder.Save(stream);
-                        image = System.Drawing.Image.FromStream(stream);
+                        // GDI+ needs the stream for the decoded image's lifetime, so a copy is kept.
+                        using (System.Drawing.Image decoded = System.Drawing.Image.FromStream(stream))
+                        {
+                            image = new System.Drawing.Bitmap(decoded);
+                        }
                         using (System.Drawing.Graphics Gf = System.Drawing.Graphics.FromImage(image))
                         {
                             int h = 25;
@@ -1302,7 +1314,11 @@ namespace MelviRix.WPF.Controls.Monitor
                     using (Stream stream = new MemoryStream())
                     {
                         encoder.Save(stream);
-                        image = System.Drawing.Image.FromStream(stream);
+                        // GDI+ needs the stream for the decoded image's lifetime, so a copy is kept.
+                        using (System.Drawing.Image decoded = System.Drawing.Image.FromStream(stream))
+                        {
+                            image = new System.Drawing.Bitmap(decoded);
+                        }
                         using (System.Drawing.Graphics Gf = System.Drawing.Graphics.FromImage(image))
                         {
                             int h = 25;
@@ -1997,8 +2013,7 @@ namespace MelviRix.WPF.Controls.Monitor
 
         /// <summary>
         /// Sends one mark per panel in every tab, each with its own display group bit. When no
-        /// cursor is placed, cA is taken from the first matching panel's provider and then kept for
-        /// all the later panels.
+        /// cursor is placed, each panel's mark goes on its own provider's latest stored sample.
         /// </summary>
         private void OnAddMarkAll(object sender, RoutedEventArgs e)
         {
@@ -2019,13 +2034,14 @@ namespace MelviRix.WPF.Controls.Monitor
                         SMonitorGroupInfo foundInfo = this.GetFocusMonitorGroupInfo(panel.MonitorGroupNo);
                         if (foundInfo != null)
                         {
-                            if (cA < 0)
+                            long dataNo = cA;
+                            if (dataNo < 0)
                             {
-                                cA = foundInfo.DataProvider.NextNo - 1;
+                                dataNo = foundInfo.DataProvider.NextNo - 1;
                             }
                             if (AppendMarkEvent != null)
                             {
-                                this.AppendMarkEvent(this, panel.MonitorGroupNo, cA, groupMask, tbMark.Text);
+                                this.AppendMarkEvent(this, panel.MonitorGroupNo, dataNo, groupMask, tbMark.Text);
                             }
                         }
                     }
@@ -2194,12 +2210,12 @@ namespace MelviRix.WPF.Controls.Monitor
         private void OnChangeMarkNote(MarkNote markNote)
         {
             int changeWaveNo = 0; ;
-            int startBox, endBox;
-            string origText;
-            bool origShowChNo;
-            bool origShowChName;
-            bool origShowValue;
-            bool origShowTime;
+            int startBox = 0, endBox = 0;
+            string origText = "";
+            bool origShowChNo = false;
+            bool origShowChName = false;
+            bool origShowValue = false;
+            bool origShowTime = false;
             int waveNo = 0;
             string changeText = "";
             bool changeShowChNo = true;
@@ -2207,9 +2223,9 @@ namespace MelviRix.WPF.Controls.Monitor
             bool changeShowValue = true;
             bool changeShowTime = true;
             if (DataMarkHelper.TryParseMarkNoteParam(markNote.Param, 
-                out waveNo, out startBox, out endBox,
-                out origText, out origShowChNo, out origShowChName,
-                out origShowValue, out origShowTime))
+                ref waveNo, ref startBox, ref endBox,
+                ref origText, ref origShowChNo, ref origShowChName,
+                ref origShowValue, ref origShowTime))
             {
                 int groupNo = this.GetActiveGroupNo();
 
@@ -2470,7 +2486,7 @@ namespace MelviRix.WPF.Controls.Monitor
 
                 MarkChannelSettingPanel panel = new MarkChannelSettingPanel(showChNo, showChName, showValue);
                 var dlg = new CustomDialog(
-                    Application.Current.MainWindow, Resource.IDS_SingleMarkSetting, true,
+                    Application.Current.MainWindow, Resource.IDS_ChannelMarkSetting, true,
                     panel,
                     (sender0) =>
                     {
@@ -2745,6 +2761,11 @@ namespace MelviRix.WPF.Controls.Monitor
             {
                 maximized = false;
             }
+
+            if (MinimizePanelEvent != null)
+            {
+                MinimizePanelEvent(sender, e);
+            }
         }
 
         private void OnMaximizePanel(object sender, RoutedEventArgs e)
@@ -2765,6 +2786,11 @@ namespace MelviRix.WPF.Controls.Monitor
             {
                 maximized = true;
             }
+
+            if (MaximizePanelEvent != null)
+            {
+                MaximizePanelEvent(sender, e);
+            }
         }
 
         /// <summary>
@@ -2774,6 +2800,11 @@ namespace MelviRix.WPF.Controls.Monitor
         /// </summary>
         private void OnGroupMonitorChanged(object sender, SelectionChangedEventArgs e)
         {
+            if (TrendFocusPreChanged != null)
+            {
+                TrendFocusPreChanged(this, null);
+            }
+
             this.Dispatcher.BeginInvoke(new Action(() =>
             {
                 OnTrendFocused(this.GetFocusedMonitorPanel(), null);
@@ -2790,6 +2821,11 @@ namespace MelviRix.WPF.Controls.Monitor
                 }
 
                 UpdateToolBar();
+
+                if (TrendFocusChanged != null)
+                {
+                    TrendFocusChanged(this, null);
+                }
             }), DispatcherPriority.Normal);
 
             if (SelectedGroupChanged != null)
@@ -2805,6 +2841,13 @@ namespace MelviRix.WPF.Controls.Monitor
 
             // add focused monitor panel registry.
             WSingleIntervalMonitorPanel senderPanel = sender as WSingleIntervalMonitorPanel;
+            // Only a move to another panel raises the focus events; a tab change raises them in
+            // OnGroupMonitorChanged, where the focused panel is passed in again.
+            bool focusMoved = senderPanel != this.GetFocusedMonitorPanel();
+            if (focusMoved && TrendFocusPreChanged != null)
+            {
+                TrendFocusPreChanged(this, null);
+            }
             // FindIndex returns -1 when the sender is not a panel on the selected tab, for example
             // null. GetFocusedMonitorPanel then finds no focused panel until one is clicked.
             focusMonitorIndexs[this.GetActiveGroupNo()] = panels.FindIndex(p => p == senderPanel);
@@ -2823,6 +2866,11 @@ namespace MelviRix.WPF.Controls.Monitor
             }
 
             this.UpdateToolBar();
+
+            if (focusMoved && TrendFocusChanged != null)
+            {
+                TrendFocusChanged(this, null);
+            }
         }
 
         /// <summary>

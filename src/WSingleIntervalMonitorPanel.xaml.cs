@@ -168,7 +168,7 @@ namespace MelviRix.WPF.Controls.Monitor
             monitorPanel.MarkValueChanged += (object s, EventArgs e) =>
             {
                 // AddMark returns the stored mark number. The event is raised with that number as
-                // sender, and only when it is positive; a null setting or a sender that is not a
+                // sender, and only when it is 0 or more; a null setting or a sender that is not a
                 // MarkBase stays at -1.
                 int markNo = -1;
                 if (displaySetting != null)
@@ -179,7 +179,7 @@ namespace MelviRix.WPF.Controls.Monitor
                         markNo = displaySetting.AddMark(mark.GetDataMark());
                     }
                 }
-                if (markNo > 0) MarkValueChanged?.Invoke(markNo, e);
+                if (markNo >= 0) MarkValueChanged?.Invoke(markNo, e);
             };
             // Plain assignment, not +=, so any handler already on the inner panel is replaced.
             monitorPanel.MarkDeleted = (object s, EventArgs e) =>
@@ -584,10 +584,10 @@ namespace MelviRix.WPF.Controls.Monitor
             // Time of the last sample. Example: 1001 samples at 0.01 s end 10 s after origin.
             DateTime endTime = originTime + TimeSpan.FromSeconds((dataNum - 1) * interval);
             // Both times are clamped into [origin, end] before GetDataNo, so the data numbers stay
-            // in the recorded range. The lower side is clamped for both times; only largeTime is
-            // capped at endTime.
+            // in the recorded range.
             if (smallTime < originTime) smallTime = originTime;
             if (largeTime < originTime) largeTime = originTime;
+            if (smallTime > endTime) smallTime = endTime;
             if (largeTime > endTime) largeTime = endTime;
             cursorA = provider.GetDataNo(smallTime);
             cursorB = provider.GetDataNo(largeTime);
