@@ -188,9 +188,10 @@ namespace MelviRix.WPF.Controls.Monitor
 
         /// <summary>
         /// Assumes alarms are in ascending AlarmOnTime order. startIndex01 is the first alarm on
-        /// after start. endIndex01 is the last alarm on at or before end. For on-times 1, 3 and 5,
-        /// start 2 and end 4 give 1 and 1. When no alarm is after a bound, that index stays -1, and
-        /// both outputs are -1 unless the two indices are in the same order as start and end.
+        /// at or after start. endIndex01 is the last alarm on at or before end. For on-times 1, 3
+        /// and 5, start 2 and end 4 give 1 and 1, and start 4 and end 6 give 2 and 2. When no alarm
+        /// is at or after start, startIndex01 stays -1. Both outputs are -1 unless the two indices
+        /// are in the same order as start and end.
         /// </summary>
         public void GetSelectionRange(DateTime start, DateTime end, out int startIndex, out int endIndex)
         {
@@ -198,10 +199,10 @@ namespace MelviRix.WPF.Controls.Monitor
             endIndex = -1;
 
             int startIndex01 = -1;
-            int endIndex01 = -1;
+            int endIndex01 = alarms.Count - 1;
             var last01 = alarms.TakeWhile((alarm, i) =>
             {
-                if (alarm.AlarmOnTime > start)
+                if (alarm.AlarmOnTime >= start)
                 {
                     startIndex01 = i;
                     return false;
