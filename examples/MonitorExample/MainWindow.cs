@@ -44,7 +44,7 @@ namespace MonitorExample
                 panel.DeleteMark(monitorGroupNo, groupNo, start, end);
             };
 
-            panel.Setup(provider, setting);
+            panel.Setup(provider, setting, (int)MonitorType.Both);
             panel.Start();
 
             timer.Tick += (sender, e) =>
