@@ -22,6 +22,8 @@ namespace CustomWindow
             Button ok = new Button { Content = "OK", IsDefault = true, Width = 80, Margin = new Thickness(4) };
             ok.Click += (s, e) =>
             {
+                // Taking the focus commits a text box still being edited (Enter on the default button leaves it focused).
+                ok.Focus();
                 if (okClicked == null || okClicked(this))
                     DialogResult = true;
             };
