@@ -210,7 +210,7 @@ namespace MelviRix.WPF.Controls.Monitor
             }
         }
 
-        private static TagInfo GetProviderTag(IDataProvider provider, long logicalChNo)
+        internal static TagInfo GetProviderTag(IDataProvider provider, long logicalChNo)
         {
             TagInfo tag = null;
             // The loop stops at the first tag whose channel number matches; later duplicates are

@@ -39,7 +39,7 @@ namespace MelviRix.WPF.Controls.Monitor
             {
                 foreach (WaveSetting wave in group.waves)
                 {
-                    TagInfo tag = wave.logicalChNo >= 0 ? dataProvider.Tags.FirstOrDefault(t => t.channelInfo.no == wave.logicalChNo) : null;
+                    TagInfo tag = wave.logicalChNo >= 0 ? ChannelCursorDataModel.GetProviderTag(dataProvider, wave.logicalChNo) : null;
                     if (tag != null)
                         this.tags.Add(tag);
                 }

@@ -4,7 +4,6 @@ namespace MelviRix.WPF.Controls.Monitor
     using System;
     using System.Collections.ObjectModel;
     using System.ComponentModel;
-    using System.Linq;
 
     /// <summary>
     /// Model of the value and max/min views: one ChannelValue per wave of the group whose channel
@@ -36,7 +35,7 @@ namespace MelviRix.WPF.Controls.Monitor
                 for (int waveNo = 0; waveNo < group.waves.Length; waveNo++)
                 {
                     int chNo = group.waves[waveNo].logicalChNo;
-                    TagInfo tag = chNo >= 0 ? dataProvider.Tags.FirstOrDefault(t => t.channelInfo.no == chNo) : null;
+                    TagInfo tag = chNo >= 0 ? ChannelCursorDataModel.GetProviderTag(dataProvider, chNo) : null;
                     if (tag != null && dataProvider.GetChannel(tag.index) != null)
                     {
                         var channelValue = new ChannelValue(tag, displaySetting, groupNo, waveNo, dataProvider.Interval);

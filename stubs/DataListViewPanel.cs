@@ -69,8 +69,9 @@ namespace MelviRix.Monitor
         {
             if (rows == null)
                 return;
-            long from = Math.Max(provider.OriginNo, Math.Min(provider.GetDataNo(start), provider.GetDataNo(end)));
-            long to = Math.Min(provider.OriginNo + rows.Count - 1, Math.Max(provider.GetDataNo(start), provider.GetDataNo(end)));
+            long startNo = provider.GetDataNo(start), endNo = provider.GetDataNo(end);
+            long from = Math.Max(provider.OriginNo, Math.Min(startNo, endNo));
+            long to = Math.Min(provider.OriginNo + rows.Count - 1, Math.Max(startNo, endNo));
             selecting = true;
             listView.SelectedItems.Clear();
             for (long no = from; no <= to; no++)
