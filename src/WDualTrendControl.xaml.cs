@@ -94,6 +94,10 @@ namespace MelviRix.WPF.Controls.Monitor
         /// </summary>
         public EventHandler MarkActivated;
         /// <summary>
+        /// マークが削除されたときのイベント
+        /// </summary>
+        public EventHandler MarkDeleted;
+        /// <summary>
         /// マークの値が変わったときのイベント
         /// </summary>
         public EventHandler MarkValueChanged;
@@ -139,6 +143,14 @@ namespace MelviRix.WPF.Controls.Monitor
             // raises this control's MarkActivated. The assignment copies whatever handlers
             // trendMain has at this point, so it must come after the += above.
             trendSub.MarkActivated = trendMain.MarkActivated;
+            trendMain.MarkDeleted += (s, e) =>
+            {
+                if (MarkDeleted != null)
+                {
+                    MarkDeleted(s, e);
+                }
+            };
+            trendSub.MarkDeleted = trendMain.MarkDeleted;
 
             // A changed mark is written to both display settings, whichever trend it came from, and
             // passed on through MarkValueChanged. A null setting, or a sender that is not a

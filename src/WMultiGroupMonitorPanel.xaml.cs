@@ -35,6 +35,7 @@ namespace MelviRix.WPF.Controls.Monitor
         public EventHandler PauseOffEvent;
         public MultiViewRangeChangedHandler RangeChangedEvent;
         public EventHandler MarkValueChanged;
+        public EventHandler MarkDeleted;
         public EventHandler MaxWindowEvent;
         public EventHandler RestoreWindowEvent;
         #endregion
@@ -272,6 +273,7 @@ namespace MelviRix.WPF.Controls.Monitor
                     };
                     monitor.MarkValueChanged += OnMarkValueChanged;
                     monitor.MarkActivated += OnSettingMark;
+                    monitor.MarkDeleted += (s, args) => MarkDeleted?.Invoke(s, args);
                     monitor.PauseOnEvent += (sender, args) => PauseOnEvent?.Invoke(sender, args);
                     monitor.PauseOffEvent += (sender, args) => PauseOffEvent?.Invoke(sender, args);
                     // Range changes are re-raised with the group's trend control as sender and its

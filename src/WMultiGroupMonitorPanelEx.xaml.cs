@@ -64,6 +64,7 @@ namespace MelviRix.WPF.Controls.Monitor {
 		public EventHandler TrendFocusPreChanged;
 		public EventHandler TrendFocusChanged;
 		public EventHandler DetailSettingEvent;
+		public EventHandler MarkDeleted;
 		private System.Windows.Controls.TabItem focusTabItem;
 		/// <summary>
 		/// Both ratios start at 1.0 until a view setting or a panel supplies real values.
@@ -137,6 +138,7 @@ namespace MelviRix.WPF.Controls.Monitor {
 					viewSetting.digitalDisplayRatio = digitalRatio;
 				};
 				panel.MarkActivated += OnMarkSetting;
+				panel.MarkDeleted += (s, args) => MarkDeleted?.Invoke(s, args);
                 panel.ViewRangeChangedEvent = delegate(object sender, long rangeA, long rangeB) {
                     OnViewRangeChanged(sender, rangeA, rangeB);
                 };
@@ -157,6 +159,7 @@ namespace MelviRix.WPF.Controls.Monitor {
 
 			OnPropertyChanged("IsToolbarEnabled");
 			OnPropertyChanged("IsHistoryMode");
+			OnPropertyChanged("RealTimeModeToolVisibility");
 
 			UpdateToolButton();
 			UpdateRatioToAllMonitor();

@@ -299,6 +299,8 @@ namespace MelviRix.WPF.Controls.Monitor
                                 {
                                     MarkDeleted?.Invoke(s, args);
                                 };
+                                panel.monitorPanel.PauseOnEvent += (s, args) => PauseOnEvent?.Invoke(s, args);
+                                panel.monitorPanel.PauseOffEvent += (s, args) => PauseOffEvent?.Invoke(s, args);
 
                                 // The monitor type is remembered per MonitorGroupNo, not per tab.
                                 // A group keeps its Trend/Digital choice across tabs and across

@@ -87,6 +87,7 @@ namespace MelviRix.WPF.Controls.Monitor
     public WSingleGroupMonitorPanel()
     {
       InitializeComponent();
+      Orient = Orientation.Vertical;
 
       // This lambda substitutes the panel for the trend control as the sender. The pause, zone,
       // mouse and mark relays below pass the trend's own sender through unchanged.

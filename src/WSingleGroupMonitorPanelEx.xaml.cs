@@ -37,6 +37,7 @@ namespace MelviRix.WPF.Controls.Monitor
 		public EventHandler DisplayRatioChanged = null;
 
 		public EventHandler MarkActivated = null;
+		public EventHandler MarkDeleted = null;
 
 		public ViewRangeChangedHandler ViewRangeChangedEvent = null;
 
@@ -66,6 +67,12 @@ namespace MelviRix.WPF.Controls.Monitor
 			{
 				if (this.MarkActivated != null) {
 					this.MarkActivated(s, e);
+				}
+			};
+			this.trend.MarkDeleted += (s, e) =>
+			{
+				if (this.MarkDeleted != null) {
+					this.MarkDeleted(s, e);
 				}
 			};
 			// マークの値更新

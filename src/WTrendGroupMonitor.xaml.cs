@@ -62,6 +62,7 @@ namespace MelviRix.WPF.Controls.Monitor
         public EventHandler ShowTrendEvent;
         public EventHandler ShowDigitalEvent;
         public EventHandler DetailSettingEvent;
+        public EventHandler MarkDeleted;
         public MultiViewRangeChangedHandler RangeChangedEvent;
         
 	    private WDigitalControl[] digitals;
@@ -107,6 +108,10 @@ namespace MelviRix.WPF.Controls.Monitor
             trend02.MarkActivated += OnSettingMark;
             trend03.MarkActivated += OnSettingMark;
             trend04.MarkActivated += OnSettingMark;
+            trend01.MarkDeleted += (s, args) => MarkDeleted?.Invoke(s, args);
+            trend02.MarkDeleted += (s, args) => MarkDeleted?.Invoke(s, args);
+            trend03.MarkDeleted += (s, args) => MarkDeleted?.Invoke(s, args);
+            trend04.MarkDeleted += (s, args) => MarkDeleted?.Invoke(s, args);
             trend01.MarkValueChanged += OnMarkValueChanged;
             trend02.MarkValueChanged += OnMarkValueChanged;
             trend03.MarkValueChanged += OnMarkValueChanged;

@@ -94,6 +94,7 @@ namespace MelviRix.WPF.Controls.Monitor
         public EventHandler MaximizePanelEvent;
         public EventHandler TrendFocusChanged;
         public EventHandler DetailSettingEvent;
+        public EventHandler MarkDeleted;
 
         public WWaveMonitor()
         {
@@ -108,6 +109,8 @@ namespace MelviRix.WPF.Controls.Monitor
             // A click on a trend gives it the focus, so the toolbar acts on that trend.
             trendMain.MouseDownEventHandler += (s, args) => OnTrendFocused(trendMain, null);
             trendSub.MouseDownEventHandler += (s, args) => OnTrendFocused(trendSub, null);
+            trendMain.MarkDeleted += (s, args) => MarkDeleted?.Invoke(s, args);
+            trendSub.MarkDeleted += (s, args) => MarkDeleted?.Invoke(s, args);
         }
 
         /// <summary>
