@@ -79,7 +79,7 @@ namespace MelviRix.WPF.Controls.Monitor
         public void UpdateStatistic(SChannelStatisticResult result)
         {
             // The statistic is rebuilt from the display setting current at this call.
-            // UpdateSetting changes only the cursors, not an existing statistic.
+            // UpdateSetting changes the cursors and that setting, not an existing statistic.
             Statistic = new StatisticChannelItem(result, DispSetting.labelMode, DispSetting.dimensionAutoConvert);
             OnPropertyChanged("Statistic");
         }
@@ -88,6 +88,8 @@ namespace MelviRix.WPF.Controls.Monitor
         {
             CursorA.UpdateSetting(setting);
             CursorB.UpdateSetting(setting);
+            DispSetting = setting;
+            OnPropertyChanged("DiffValueString");
         }
 
         protected void OnPropertyChanged(string name)

@@ -128,8 +128,8 @@ namespace MelviRix.WPF.Controls.Monitor
             }
             this.Cursor.UpdateTimeMode(setting.timeMode);
 
-            // The statistic is set up again with the DisplaySetting stored at Setup, not the one
-            // passed in here.
+            // The new setting is stored, and the statistic is set up again with it.
+            this.dispSetting = setting;
             this.cursorStatistic.Setup(dataProvider, this.GroupNo, this.dispSetting);
             OnPropertyChanged(nameof(Cursor));
         }

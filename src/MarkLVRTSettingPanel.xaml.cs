@@ -252,8 +252,8 @@ namespace MelviRix.WPF.Controls.Monitor
                     }
                 }
             }
-            // This is null when no listed wave has index waveNo, and the rated-value button reads
-            // its tagNo.
+            // This is null when no listed wave has index waveNo; the rated-value button then uses
+            // the default value.
             waveSettingDisp = waveSettingDispList.Find((item) => { return item.index == waveNo; });
 
             // テンプレート
@@ -296,9 +296,9 @@ namespace MelviRix.WPF.Controls.Monitor
         
         private void BtnUpdateRatedValue_Click(object sender, RoutedEventArgs e)
         {
-            // 100 is used when no getter is set or the getter reports failure.
+            // 100 is used when no getter is set, no wave is selected or the getter reports failure.
             double ratedValue = 100;
-            if (_LVRTRatedValueGetter != null)
+            if (_LVRTRatedValueGetter != null && waveSettingDisp != null)
             {
                 if(!_LVRTRatedValueGetter(waveSettingDisp.tagNo, out ratedValue))
                 {

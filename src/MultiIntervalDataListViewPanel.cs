@@ -73,7 +73,9 @@ namespace MelviRix.WPF.Controls.Monitor
                         Grid grid = new Grid();
 
                         // Each monitor group that has channels in this display group gets one
-                        // star-sized column, so the panels share the width equally.
+                        // star-sized column, so the panels share the width equally. A control
+                        // already laid out below 1200 px gets rows instead, as on resizing.
+                        bool stacked = ActualWidth > 0 && ActualWidth < 1200;
                         for (int monitorGroupIndex = 0; monitorGroupIndex < monitorGroups.Count; monitorGroupIndex++)
                         {
                             IDataProvider dataProvider = monitorGroups[monitorGroupIndex].DataProvider;
@@ -85,12 +87,15 @@ namespace MelviRix.WPF.Controls.Monitor
 
                                 ColumnDefinition cDef = new ColumnDefinition();
                                 cDef.Width = new GridLength(1, GridUnitType.Star);
-                                grid.ColumnDefinitions.Add(cDef);
+                                if (stacked)
+                                    grid.RowDefinitions.Add(new RowDefinition { Height = cDef.Width });
+                                else
+                                    grid.ColumnDefinitions.Add(cDef);
 
-                                // The column is the count of columns made so far, so a skipped
-                                // group leaves no gap.
-                                panel.SetValue(Grid.ColumnProperty, grid.ColumnDefinitions.Count - 1);
-                                panel.SetValue(Grid.RowProperty, 0);
+                                // The column (or row) is the count of those made so far, so a
+                                // skipped group leaves no gap.
+                                panel.SetValue(Grid.ColumnProperty, stacked ? 0 : grid.ColumnDefinitions.Count - 1);
+                                panel.SetValue(Grid.RowProperty, stacked ? grid.RowDefinitions.Count - 1 : 0);
                                 panel.SetValue(FrameworkElement.HorizontalAlignmentProperty, HorizontalAlignment.Stretch);
                                 panel.SetValue(FrameworkElement.VerticalAlignmentProperty, VerticalAlignment.Stretch);
                                 // The lambda captures this panel so UpdateSelection can skip it
@@ -299,8 +304,8 @@ namespace MelviRix.WPF.Controls.Monitor
                 {
                     // Crossing checks use PreviousSize, which is 0 on the first layout pass. A
                     // first pass at 1200 or wider re-lays the grid as columns, and a narrower one
-                    // keeps the columns built by Setup.
-                    if (e.PreviousSize.Width >= baseWidth)
+                    // stacks the panels in rows.
+                    if (e.PreviousSize.Width >= baseWidth || (e.PreviousSize.Width == 0 && e.NewSize.Width < baseWidth))
                     {
                         if (e.NewSize.Width < baseWidth)
                         {
@@ -351,7 +356,7 @@ namespace MelviRix.WPF.Controls.Monitor
                         DataListViewPanel panel = grid.Children[j] as DataListViewPanel;
                         if(panel != null)
                         {
-                            if (e.PreviousSize.Width >= baseWidth)
+                            if (e.PreviousSize.Width >= baseWidth || (e.PreviousSize.Width == 0 && e.NewSize.Width < baseWidth))
                             {
                                 if (e.NewSize.Width < baseWidth)
                                 {

@@ -59,10 +59,10 @@ namespace MelviRix.WPF.Controls.Monitor
             // CalcValidResultNum never returns 0, so an all-null result list rebuilds as an empty
             // grid on every call, with the dialog sized for one column.
             int calcResultNum = CalcValidResultNum(results);
-            // The panels are rebuilt only when the number of non-null results changes; otherwise
-            // the existing panels are refilled in order. This relies on the non-null results
-            // keeping the same order.
-            if (calcPanels.Count != calcResultNum)
+            // The panels are rebuilt when the number of non-null results changes or all results
+            // are null; otherwise the existing panels are refilled in order. This relies on the
+            // non-null results keeping the same order.
+            if (calcPanels.Count != calcResultNum || results.All(r => r == null))
             {
                 grid.Children.Clear();
                 grid.ColumnDefinitions.Clear();

@@ -181,6 +181,8 @@ namespace MelviRix.WPF.Controls.Monitor
             if (cell != null && preClickCell == cell)
             {
                 this.dataGrid.SelectedItems.Clear();
+                e.Handled = true;
+                cell = null;
             }
             preClickCell = cell;
         }

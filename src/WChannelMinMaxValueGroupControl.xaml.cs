@@ -165,6 +165,8 @@ namespace MelviRix.WPF.Controls.Monitor
             if (DataGridCell != null && preClickCell == DataGridCell)
             {
                 dataGrid.SelectedItems.Clear();
+                e.Handled = true;
+                DataGridCell = null;
             }
             preClickCell = DataGridCell;
 

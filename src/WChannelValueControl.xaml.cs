@@ -162,6 +162,8 @@ namespace MelviRix.WPF.Controls.Monitor
             if (cell != null && preClickCell == cell)
             {
                 dataGrid.SelectedItems.Clear();
+                e.Handled = true;
+                cell = null;
             }
 
             preClickCell = cell;

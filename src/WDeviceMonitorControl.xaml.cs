@@ -61,10 +61,13 @@ namespace MelviRix.WPF.Controls.Monitor
     public void Setup( List<DeviceInfo> deviceInfos )
     {
       // A null or empty list is ignored, and the previous devices and view stay in place. Calling
-      // Setup again with a new list subscribes to the new items and leaves the old subscriptions
-      // attached.
+      // Setup again detaches the old devices before subscribing to the new ones.
       if( deviceInfos != null && deviceInfos.Count > 0 )
       {
+        for( int i = 0; this.devices != null && i < this.devices.Count; i++ )
+        {
+          this.devices[i].PropertyChanged -= deviceStatus_PropertyChanged;
+        }
         this.devices = deviceInfos;
         foreach( DeviceInfo device in this.devices )
         {

@@ -525,6 +525,7 @@ namespace MelviRix.WPF.Controls.Monitor
                 try
                 {
                     RenderTargetBitmap rtb = new RenderTargetBitmap(GetTrendAreaWidth(), (int)grid.ActualHeight, 96, 96, System.Windows.Media.PixelFormats.Pbgra32);
+                    rtb.Render(grid);
 
                     PngBitmapEncoder encoder = new PngBitmapEncoder();
                     encoder.Frames.Add(BitmapFrame.Create(rtb));
@@ -532,6 +533,7 @@ namespace MelviRix.WPF.Controls.Monitor
                     using (Stream stream = new MemoryStream())
                     {
                         encoder.Save(stream);
+                        stream.Position = 0;
                         // GDI+ needs the stream for the decoded image's lifetime, so a copy is kept.
                         using (System.Drawing.Image decoded = System.Drawing.Image.FromStream(stream))
                         {
@@ -598,6 +600,7 @@ namespace MelviRix.WPF.Controls.Monitor
                     using (Stream stream = new MemoryStream())
                     {
                         encoder.Save(stream);
+                        stream.Position = 0;
                         // GDI+ needs the stream for the decoded image's lifetime, so a copy is kept.
                         using (System.Drawing.Image decoded = System.Drawing.Image.FromStream(stream))
                         {
@@ -1199,7 +1202,7 @@ namespace MelviRix.WPF.Controls.Monitor
             float gap;
             string str1 = Resource.IDS_LEGEND;
             SizeF s = gr.MeasureString(str1, this.font);
-            float str1x = (width + s.Width) / 2;
+            float str1x = rect.X + (width - s.Width) / 2;
             gap = (Convert.ToInt32(10 * yRatio));
             gr.DrawString(str1, this.font, this.brush, str1x, rect.Y);
 
@@ -1222,9 +1225,13 @@ namespace MelviRix.WPF.Controls.Monitor
                 WaveSetting w = waveList[i];
 
                 RectangleF r1 = new RectangleF(rect.X + wx, rect.Y + gap, size, size2);
-                gr.FillRectangle(new System.Drawing.SolidBrush(System.Drawing.Color.FromArgb(w.color.R, w.color.G, w.color.B)), r1);
-                gr.DrawString(legends[i], new System.Drawing.Font(MelviRix.Platform.DrawSetting.fontName, 8f), new System.Drawing.SolidBrush(System.Drawing.Color.FromArgb(w.color.R, w.color.G, w.color.B)),
-                    new System.Drawing.PointF(r1.X + r1.Width + 5 * xRatio, r1.Y));
+                using (System.Drawing.SolidBrush waveBrush = new System.Drawing.SolidBrush(System.Drawing.Color.FromArgb(w.color.R, w.color.G, w.color.B)))
+                using (System.Drawing.Font waveFont = new System.Drawing.Font(MelviRix.Platform.DrawSetting.fontName, 8f))
+                {
+                    gr.FillRectangle(waveBrush, r1);
+                    gr.DrawString(legends[i], waveFont, waveBrush,
+                        new System.Drawing.PointF(r1.X + r1.Width + 5 * xRatio, r1.Y));
+                }
 
                 lineCount++;
                 wx = Convert.ToInt32((size + 15 * xRatio + legendWidth) * lineCount);
@@ -1258,6 +1265,7 @@ namespace MelviRix.WPF.Controls.Monitor
                 try
                 {
                     RenderTargetBitmap rtb = new RenderTargetBitmap((int)grid.ActualWidth, (int)grid.ActualHeight, 96, 96, System.Windows.Media.PixelFormats.Pbgra32);
+                    rtb.Render(grid);
 
                     PngBitmapEncoder encoder = new PngBitmapEncoder();
                     encoder.Frames.Add(BitmapFrame.Create(rtb));
@@ -1265,6 +1273,7 @@ namespace MelviRix.WPF.Controls.Monitor
                     using (Stream stream = new MemoryStream())
                     {
                         encoder.Save(stream);
+                        stream.Position = 0;
                         // GDI+ needs the stream for the decoded image's lifetime, so a copy is kept.
                         using (System.Drawing.Image decoded = System.Drawing.Image.FromStream(stream))
                         {
@@ -1316,6 +1325,7 @@ namespace MelviRix.WPF.Controls.Monitor
                     using (Stream stream = new MemoryStream())
                     {
                         encoder.Save(stream);
+                        stream.Position = 0;
                         // GDI+ needs the stream for the decoded image's lifetime, so a copy is kept.
                         using (System.Drawing.Image decoded = System.Drawing.Image.FromStream(stream))
                         {
