@@ -24,6 +24,7 @@ namespace MelviRix.WPF.Controls.Monitor
             InitializeComponent();
 
             this.windowsFormsHost.Child = monitor;
+            monitor.CursorChangedEvent += OnCursorChangedEvent;
             
             // Relays the WinForms mouse-down to the WPF handler. The event arguments are passed as
             // null, so handlers must not read them.

@@ -24,6 +24,7 @@ namespace MelviRix.WPF.Controls.Monitor
             // The WinForms monitor is hosted inside WPF, so its mouse events are forwarded by
             // hand.
             windowsFormsHost.Child = monitor;
+            monitor.CursorChangedEvent += OnCursorChangedEvent;
             monitor.MouseDownEventHandler += delegate (object s, System.Windows.Forms.MouseEventArgs e) {
                 // Forwards the click without its arguments: subscribers get null, as WinForms
                 // mouse arguments cannot be passed as WPF ones.

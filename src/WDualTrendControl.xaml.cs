@@ -333,6 +333,11 @@ namespace MelviRix.WPF.Controls.Monitor
             {
                 trendMain.RangeChangedEvent = null;
                 trendSub.ViewRangeChangedEvent = null;
+                // The hidden sub trend gives the focus back to the main trend.
+                if (focusTrendIndex == 1)
+                {
+                    OnTrendFocused(trendMain, null);
+                }
             }
             trendSub.Visibility = show ? Visibility.Visible : Visibility.Collapsed;
             // The layout is recalculated right away so the panel splits the height for one or two
@@ -750,6 +755,7 @@ namespace MelviRix.WPF.Controls.Monitor
                     using (Stream stream = new MemoryStream())
                     {
                         encoder.Save(stream);
+                        stream.Position = 0;
                         // GDI+ needs the stream for the decoded image's lifetime, so a copy is kept.
                         using (System.Drawing.Image decoded = System.Drawing.Image.FromStream(stream))
                         {

@@ -114,12 +114,12 @@ namespace MelviRix.WPF.Controls.Monitor {
 
 				panel.Setup(provider, mainDisplaySetting, subDisplaySetting, i);
 				panel.SetHistoryMode(IsHistoryMode);
-				// viewSetting here is the parameter, not the field, so Setup throws for every used
-				// group when it is called without a view setting.
-				panel.SetMaxScale(viewSetting.mainTrendMaxScale, viewSetting.subTrendMaxScale);
+				// The stored view setting is used, so Setup may be called without one once a view
+				// setting has been given.
+				panel.SetMaxScale(this.viewSetting.mainTrendMaxScale, this.viewSetting.subTrendMaxScale);
 				// The saved auto X/Y state shown on the toggles is applied to the panel too.
-				panel.SetZoomAutoMode(viewSetting.isAutoX);
-				panel.SetYZoomAutoMode(viewSetting.isAutoY);
+				panel.SetZoomAutoMode(this.viewSetting.isAutoX);
+				panel.SetYZoomAutoMode(this.viewSetting.isAutoY);
                 panel.CursorChangedEvent += delegate(object sender, long cursorA, long cursorB) {
                     if (CursorChangedEvent != null)
                         CursorChangedEvent(sender, cursorA, cursorB);
@@ -134,8 +134,8 @@ namespace MelviRix.WPF.Controls.Monitor {
 					var trend = (WSingleGroupMonitorPanelEx)sender;
 					trendRatio = trend.TrendRatio;
 					digitalRatio = trend.DigitalRatio;
-					viewSetting.trendDisplayRatio = trendRatio;
-					viewSetting.digitalDisplayRatio = digitalRatio;
+					this.viewSetting.trendDisplayRatio = trendRatio;
+					this.viewSetting.digitalDisplayRatio = digitalRatio;
 				};
 				panel.MarkActivated += OnMarkSetting;
 				panel.MarkDeleted += (s, args) => MarkDeleted?.Invoke(s, args);
@@ -178,7 +178,8 @@ namespace MelviRix.WPF.Controls.Monitor {
 		}
 
 		public void Reset() {
-			tabControlGroupMonitor.Items.Clear();
+			ClearGroupMonitor();
+			focusTabItem = null;
 			dataProvider = null;
 			mainDisplaySetting = null;
 			OnPropertyChanged("IsToolbarEnabled");
@@ -972,8 +973,10 @@ namespace MelviRix.WPF.Controls.Monitor {
 
 			// cursor info
 			long c_a, c_b;
-			// There is no null check on monitor here. The bounds are ordered so that s ≤ ed no
+			// Nothing happens without a focused monitor. The bounds are ordered so that s ≤ ed no
 			// matter which cursor is left.
+			if (monitor == null)
+				return;
 			monitor.GetCursor(out c_a, out c_b);
 			long s, ed;
 			if (c_a < c_b) {
@@ -1146,9 +1149,11 @@ namespace MelviRix.WPF.Controls.Monitor {
         }
 
         private void SetMonitorType(GroupMonitorType monitorType) {
-			// Every layout change writes realtimeMonitorType back into viewSetting, including the
-			// forced Trend layout in history mode. A null viewSetting makes this method throw.
-			viewSetting.realtimeMonitorType = monitorType;
+			// Every realtime layout change writes realtimeMonitorType back into viewSetting; the
+			// forced Trend layout in history mode does not. A null viewSetting makes this method
+			// throw.
+			if (!IsHistoryMode)
+				viewSetting.realtimeMonitorType = monitorType;
 			
 			btnShowTrend.IsChecked = monitorType == GroupMonitorType.Trend;
             btnShowDigital.IsChecked = monitorType == GroupMonitorType.Digital;

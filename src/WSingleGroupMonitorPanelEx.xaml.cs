@@ -293,6 +293,7 @@ namespace MelviRix.WPF.Controls.Monitor
 					// made while the stream is open and stays usable after the block.
 					using (Stream s = new MemoryStream()) {
 						png.Save(s);			//Png形式でストリームに保存
+						s.Position = 0;
 						using (System.Drawing.Image decoded = System.Drawing.Image.FromStream(s)) {
 							res = new Bitmap(decoded);
 						}
@@ -312,6 +313,8 @@ namespace MelviRix.WPF.Controls.Monitor
 					}
 				} catch (System.Exception e) {
 					System.Console.WriteLine(e.Message);
+					// The trend image is returned when the two parts cannot be put together.
+					res = trendImage;
 				}
 
 			} else if (trendImage != null) {

@@ -637,8 +637,10 @@ namespace MelviRix.WPF.Controls.Monitor
                 {
                     if (this.trends[i].Visibility == Visibility.Visible)
                     {
-                        Image tmpBm = trends[i].PrintToImage(w, h);
-                        g.DrawImage(tmpBm, 0, h * index, w, h);
+                        using (Image tmpBm = trends[i].PrintToImage(w, h))
+                        {
+                            g.DrawImage(tmpBm, 0, h * index, w, h);
+                        }
                         index++;
                     }
                 }
@@ -705,8 +707,10 @@ namespace MelviRix.WPF.Controls.Monitor
                 {
                     if (this.trends[i].Visibility == Visibility.Visible)
                     {
-                        Image tmpBm = trends[i].PrintToRangeImage(w, h);
-                        g.DrawImage(tmpBm, 0, h * index, w, h);
+                        using (Image tmpBm = trends[i].PrintToRangeImage(w, h))
+                        {
+                            g.DrawImage(tmpBm, 0, h * index, w, h);
+                        }
                         index++;
                     }
                 }

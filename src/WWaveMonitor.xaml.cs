@@ -641,6 +641,8 @@ namespace MelviRix.WPF.Controls.Monitor
         private void OnSinglePanel(object sender, RoutedEventArgs e)
         {
             trendSub.Visibility = Visibility.Collapsed;
+            // The hidden sub trend gives the focus back to the main trend.
+            OnTrendFocused(trendMain, null);
             btnSinglePanel.Visibility = System.Windows.Visibility.Collapsed;
             btnDoublePanel.Visibility = System.Windows.Visibility.Visible;
             this.AutoLayout();

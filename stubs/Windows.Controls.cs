@@ -235,6 +235,7 @@ namespace MelviRix.Windows.Controls
 
     public class DigitalMonitor : Control
     {
+        public event CursorChangedHandler CursorChangedEvent;
         public event MouseEventHandler MouseDownEventHandler;
 
         // Nothing is read back from this monitor: what it is given only changes its drawing.
