@@ -88,7 +88,7 @@ namespace MelviRix.WPF.Controls.Monitor
                                 ColumnDefinition cDef = new ColumnDefinition();
                                 cDef.Width = new GridLength(1, GridUnitType.Star);
                                 if (stacked)
-                                    grid.RowDefinitions.Add(new RowDefinition { Height = cDef.Width });
+                                    grid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) });
                                 else
                                     grid.ColumnDefinitions.Add(cDef);
 
@@ -297,15 +297,16 @@ namespace MelviRix.WPF.Controls.Monitor
         private void UserControl_SizeChanged(object sender, SizeChangedEventArgs e)
         {
             int baseWidth = 1200;
+            // Crossing checks use PreviousSize, which is 0 on the first layout pass. A first pass
+            // at 1200 or wider re-lays the grid as columns, and a narrower one stacks the panels
+            // in rows.
+            bool fromWide = e.PreviousSize.Width >= baseWidth || (e.PreviousSize.Width == 0 && e.NewSize.Width < baseWidth);
             for(int i = 0 ;i < tabControl.Items.Count; i++)
             {
                 Grid grid = (tabControl.Items[i] as TabItem).Content as Grid;
                 if (grid != null)
                 {
-                    // Crossing checks use PreviousSize, which is 0 on the first layout pass. A
-                    // first pass at 1200 or wider re-lays the grid as columns, and a narrower one
-                    // stacks the panels in rows.
-                    if (e.PreviousSize.Width >= baseWidth || (e.PreviousSize.Width == 0 && e.NewSize.Width < baseWidth))
+                    if (fromWide)
                     {
                         if (e.NewSize.Width < baseWidth)
                         {
@@ -356,7 +357,7 @@ namespace MelviRix.WPF.Controls.Monitor
                         DataListViewPanel panel = grid.Children[j] as DataListViewPanel;
                         if(panel != null)
                         {
-                            if (e.PreviousSize.Width >= baseWidth || (e.PreviousSize.Width == 0 && e.NewSize.Width < baseWidth))
+                            if (fromWide)
                             {
                                 if (e.NewSize.Width < baseWidth)
                                 {
