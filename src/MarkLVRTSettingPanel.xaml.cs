@@ -205,7 +205,7 @@ namespace MelviRix.WPF.Controls.Monitor
             {
                 System.Windows.Media.Color color = new System.Windows.Media.Color
                 {
-                    A = (byte)255,
+                    A = 255,
                     R = (byte)LVRTParam.regionColor.R,
                     G = (byte)LVRTParam.regionColor.G,
                     B = (byte)LVRTParam.regionColor.B

@@ -85,14 +85,10 @@ namespace MelviRix.WPF.Controls.Monitor
                     SMonitorGroupInfo monitorGroupInfo = monitorGroups[i];
                     long startNo = -1;
                     long endNo = -1;
-                    long temp1 = -1;
-                    long temp2 = -1;
 
                     if (printSetting.RangeType == PrintRangeType.DisplayRange)
                     {
-                        GetCursorFromDisplaySetting(monitorGroupInfo.DisplaySetting, activeDispGroupNo, out temp1, out temp2);
-                        startNo = temp1;
-                        endNo = temp2;
+                        GetCursorFromDisplaySetting(monitorGroupInfo.DisplaySetting, activeDispGroupNo, out startNo, out endNo);
                         // Equal cursors, including the -1/-1 of an unused group, mean no range was
                         // chosen, so the whole recording is printed. This overwrites
                         // printSetting.Start/End for the caller.
@@ -139,7 +135,7 @@ namespace MelviRix.WPF.Controls.Monitor
                                 (printSetting.GroupMask & groupMask) > 0 &&
                                 DisplaySettingHelper.CheckGroupChannels(monitorGroupInfo.DataProvider, monitorGroupInfo.DisplaySetting, j))
                             {
-                                long temp = startNo;
+                                long pageStartNo = startNo;
                                 // The do/while always emits at least one page, even when startNo
                                 // is at or past endNo.
                                 do
@@ -147,8 +143,8 @@ namespace MelviRix.WPF.Controls.Monitor
                                     PrintPage page = new PrintPage()
                                     {
                                         GroupNo = j,
-                                        StartNo = temp,
-                                        EndNo = temp + dataNumCapacity - 1 > endNo ? endNo : temp + dataNumCapacity - 1,
+                                        StartNo = pageStartNo,
+                                        EndNo = pageStartNo + dataNumCapacity - 1 > endNo ? endNo : pageStartNo + dataNumCapacity - 1,
                                         Info = monitorGroupInfo,
                                         FileName = "",
                                         DeviceSerialNo = ""
@@ -159,8 +155,8 @@ namespace MelviRix.WPF.Controls.Monitor
                                     // of one page is also the first of the next. For example,
                                     // capacity 100 from 0 gives 0-99, 99-198, and so on. A
                                     // capacity of 1 would never advance.
-                                    temp += (dataNumCapacity - 1);
-                                } while (temp < endNo);
+                                    pageStartNo += (dataNumCapacity - 1);
+                                } while (pageStartNo < endNo);
                             }
                         }
                     }
@@ -168,22 +164,22 @@ namespace MelviRix.WPF.Controls.Monitor
                     {
                         if (monitorGroupInfo.DisplaySetting.groups[activeDispGroupNo].use && DisplaySettingHelper.CheckGroupChannels(monitorGroupInfo.DataProvider, monitorGroupInfo.DisplaySetting, activeDispGroupNo))
                         {
-                            long temp = startNo;
+                            long pageStartNo = startNo;
                             do
                             {
                                 PrintPage page = new PrintPage()
                                 {
                                     GroupNo = activeDispGroupNo,
-                                    StartNo = temp,
-                                    EndNo = temp + dataNumCapacity - 1 > endNo ? endNo : temp + dataNumCapacity - 1,
+                                    StartNo = pageStartNo,
+                                    EndNo = pageStartNo + dataNumCapacity - 1 > endNo ? endNo : pageStartNo + dataNumCapacity - 1,
                                     Info = monitorGroupInfo,
                                     FileName = "",
                                     DeviceSerialNo = ""
                                 };
 
                                 printPageList.Add(page);
-                                temp += (dataNumCapacity - 1);
-                            } while (temp < endNo);
+                                pageStartNo += (dataNumCapacity - 1);
+                            } while (pageStartNo < endNo);
                         }
                     }
                 }

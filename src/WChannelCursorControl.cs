@@ -46,7 +46,7 @@ namespace MelviRix.WPF.Controls.Monitor
                 {
                     // Both cursor numbers are always sent, whichever box changed, so listeners get
                     // the full pair every time.
-                    this.CursorChanged((object)this, (long)this.labelDataNoA.Value, (long)this.labelDataNoB.Value);
+                    this.CursorChanged(this, (long)this.labelDataNoA.Value, (long)this.labelDataNoB.Value);
                 }
             };
             this.labelDataNoB.GetMinValueEvent = new MelviRix.Wpf.Controls.GetValueEventHandler(dataModel.GetCursorMinNo);
@@ -55,7 +55,7 @@ namespace MelviRix.WPF.Controls.Monitor
             {
                 if (this.CursorChanged != null)
                 {
-                    this.CursorChanged((object)this, (long)this.labelDataNoA.Value, (long)this.labelDataNoB.Value);
+                    this.CursorChanged(this, (long)this.labelDataNoA.Value, (long)this.labelDataNoB.Value);
                 }
             };
         }
@@ -167,7 +167,7 @@ namespace MelviRix.WPF.Controls.Monitor
                         {
                             if (this.SelectChannelChanged != null)
                             {
-                                this.SelectChannelChanged((object)this, dataModel.GroupNo, select.CursorA.WaveNo);
+                                this.SelectChannelChanged(this, dataModel.GroupNo, select.CursorA.WaveNo);
                             }
                         }
                     }

@@ -1112,10 +1112,9 @@ namespace MelviRix.WPF.Controls.Monitor
             //기본가정: 가장 먼저 waveNo는 0이 되어야 한다.
             if (!wavesDisplay.Exists(delegate(short item) { return (item == MarkNoteSettingPanel.stcWaveNo); }))
             {
-                int temp = (wavesDisplay.Count > 0) ? wavesDisplay[0] : 0;
                 // The fallback is written back to the shared static, so later note marks start
                 // from the same wave.
-                MarkNoteSettingPanel.stcWaveNo = temp;
+                MarkNoteSettingPanel.stcWaveNo = (wavesDisplay.Count > 0) ? wavesDisplay[0] : 0;
             }
             int waveNo = MarkNoteSettingPanel.stcWaveNo;
             int x = 10;
@@ -1181,8 +1180,7 @@ namespace MelviRix.WPF.Controls.Monitor
             //기본가정: 가장 먼저 waveNo는 0이 되어야 한다.
             if (!wavesDisplay.Exists(item => (item == MarkVerticalSettingPanel.stcWaveNo)))
             {
-                int temp = (wavesDisplay.Count > 0) ? wavesDisplay[0] : 0;
-                MarkVerticalSettingPanel.stcWaveNo = temp;
+                MarkVerticalSettingPanel.stcWaveNo = (wavesDisplay.Count > 0) ? wavesDisplay[0] : 0;
             }
             int waveNo = MarkVerticalSettingPanel.stcWaveNo;
             double yMin = 0;
@@ -1487,9 +1485,9 @@ namespace MelviRix.WPF.Controls.Monitor
 
         private void UpdateMark(MarkBase mark, long dataNo, string param)
         {
-            for (int groupNo = 0; groupNo < tabControlGroupMonitor.Items.Count; groupNo++)
+            for (int n = 0; n < tabControlGroupMonitor.Items.Count; n++)
             {
-                var monitor = (tabControlGroupMonitor.Items[groupNo] as TabItem).Content as WSingleGroupMonitorPanel;
+                var monitor = (tabControlGroupMonitor.Items[n] as TabItem).Content as WSingleGroupMonitorPanel;
                 // The loop index is a tab position, not a group number. The mask is built from
                 // monitor.GroupNo, because tabs exist only for groups in use.
                 long groupMask = (1L << monitor.GroupNo);

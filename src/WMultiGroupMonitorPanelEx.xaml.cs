@@ -683,7 +683,7 @@ namespace MelviRix.WPF.Controls.Monitor {
 				// this group. Otherwise it falls back to the first enabled wave, or 0 if there is
 				// none.
 				if (!list.Exists(item => item == MarkNoteSettingPanel.stcWaveNo)) {
-					MarkNoteSettingPanel.stcWaveNo = list.Count > 0 ? list[0] : (int)0;
+					MarkNoteSettingPanel.stcWaveNo = list.Count > 0 ? list[0] : 0;
 				}
 
 				string markText = tbMark.Text;
@@ -892,12 +892,12 @@ namespace MelviRix.WPF.Controls.Monitor {
 				var list = mainDisplaySetting.groups[monitor.GroupNo].waves.ToList().FindAll(item => item.use).Select(item => item.index).ToList();
 				
 				if (!list.Exists(item => item == MarkVerticalSettingPanel.stcWaveNo)) {
-					MarkVerticalSettingPanel.stcWaveNo = list.Count > 0 ? list[0] : (int)0;
+					MarkVerticalSettingPanel.stcWaveNo = list.Count > 0 ? list[0] : 0;
 				}
 
 				var waveNo			= MarkVerticalSettingPanel.stcWaveNo;
-				var yMin			= (double)0.0f;
-				var yMax			= (double)0.0f;
+				var yMin			= 0.0;
+				var yMax			= 0.0;
 				string markText		= tbMark.Text;
 				var showDiffInfo	= true;
 
