@@ -108,11 +108,11 @@ namespace MelviRix.WPF.Controls.Monitor
         {
             if(dgAlarm.SelectedItems.Count > 0)
             {
-                var item = dgAlarm.SelectedItems[0] as AlarmItem;
-                var item01 = dgAlarm.SelectedItems[dgAlarm.SelectedItems.Count - 1] as AlarmItem;
+                var firstItem = dgAlarm.SelectedItems[0] as AlarmItem;
+                var lastItem = dgAlarm.SelectedItems[dgAlarm.SelectedItems.Count - 1] as AlarmItem;
                 if (SelectionRangeChanged != null)
                 {
-                    SelectionRangeChanged(this, item.AlarmOnTime, item01.AlarmOffTime);
+                    SelectionRangeChanged(this, firstItem.AlarmOnTime, lastItem.AlarmOffTime);
                 }
             }
         }
@@ -172,9 +172,9 @@ namespace MelviRix.WPF.Controls.Monitor
         private int GetIndex(AlarmItem item)
         {
             int index = -1;
-            AlarmListView.Select((item01, i) =>
+            AlarmListView.Select((candidate, i) =>
             {
-                if (ReferenceEquals(item01, item))
+                if (ReferenceEquals(candidate, item))
                 {
                     index = i;
                     return true;
@@ -187,10 +187,10 @@ namespace MelviRix.WPF.Controls.Monitor
         }
 
         /// <summary>
-        /// Assumes alarms are in ascending AlarmOnTime order. startIndex01 is the first alarm on
-        /// at or after start. endIndex01 is the last alarm on at or before end. For on-times 1, 3
+        /// Assumes alarms are in ascending AlarmOnTime order. firstIndex is the first alarm on
+        /// at or after start. lastIndex is the last alarm on at or before end. For on-times 1, 3
         /// and 5, start 2 and end 4 give 1 and 1, and start 4 and end 6 give 2 and 2. When no alarm
-        /// is at or after start, startIndex01 stays -1. Both outputs are -1 unless the two indices
+        /// is at or after start, firstIndex stays -1. Both outputs are -1 unless the two indices
         /// are in the same order as start and end.
         /// </summary>
         public void GetSelectionRange(DateTime start, DateTime end, out int startIndex, out int endIndex)
@@ -198,34 +198,34 @@ namespace MelviRix.WPF.Controls.Monitor
             startIndex = -1;
             endIndex = -1;
 
-            int startIndex01 = -1;
-            int endIndex01 = alarms.Count - 1;
-            var last01 = alarms.TakeWhile((alarm, i) =>
+            int firstIndex = -1;
+            int lastIndex = alarms.Count - 1;
+            alarms.TakeWhile((alarm, i) =>
             {
                 if (alarm.AlarmOnTime >= start)
                 {
-                    startIndex01 = i;
+                    firstIndex = i;
                     return false;
                 }
 
                 return true;
             }).ToList();
 
-            var last02 = alarms.TakeWhile((alarm, i) =>
+            alarms.TakeWhile((alarm, i) =>
             {
                 if (alarm.AlarmOnTime > end)
                 {
-                    endIndex01 = i - 1;
+                    lastIndex = i - 1;
                     return false;
                 }
 
                 return true;
             }).ToList();
 
-            if ((start <= end && startIndex01 <= endIndex01) || (start > end && startIndex01 > endIndex01))
+            if ((start <= end && firstIndex <= lastIndex) || (start > end && firstIndex > lastIndex))
             {
-                startIndex = startIndex01;
-                endIndex = endIndex01;
+                startIndex = firstIndex;
+                endIndex = lastIndex;
             }
         }
 

@@ -158,17 +158,17 @@ namespace MelviRix.WPF.Controls.Monitor
 
         private void dataGrid_PreviewMouseLeftButtonDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
-            System.Windows.Controls.DataGridCell DataGridCell = DataGridHelper.GetDataGridCell(e.OriginalSource as System.Windows.DependencyObject);
+            System.Windows.Controls.DataGridCell cell = DataGridHelper.GetDataGridCell(e.OriginalSource as System.Windows.DependencyObject);
 
             // A second click on the same cell clears the selection. A click outside any cell
             // stores null and breaks the pair.
-            if(DataGridCell != null && preClickCell==DataGridCell)
+            if(cell != null && preClickCell==cell)
             {
                 dataGrid.SelectedItems.Clear();
                 e.Handled = true;
-                DataGridCell = null;
+                cell = null;
             }
-            preClickCell = DataGridCell;
+            preClickCell = cell;
             
             
         }

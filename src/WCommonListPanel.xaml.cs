@@ -225,9 +225,9 @@ namespace MelviRix.WPF.Controls.Monitor {
                 }
 
                 // 키 데이터 읽음
-                foreach (var pair in root[jsonKey].ToList()) {
+                foreach (var entry in root[jsonKey].ToList()) {
                     CommonListDataItem tmpData = new CommonListDataItem {
-                        Name = pair.Value<string>("Name")
+                        Name = entry.Value<string>("Name")
                     };
                     dataList.Add(tmpData);
                 }
@@ -249,8 +249,8 @@ namespace MelviRix.WPF.Controls.Monitor {
 			    // load.
 			    if (string.IsNullOrWhiteSpace(data.Name)) continue;
 
-			    JObject obj = new JObject {["Name"] = data.Name};
-			    list.Add(obj);
+			    JObject entry = new JObject {["Name"] = data.Name};
+			    list.Add(entry);
 		    }
 
 		    File.WriteAllText(GetSettingDataFullPath(), root.ToString(), Encoding.UTF8);

@@ -913,7 +913,7 @@ namespace MelviRix.WPF.Controls.Monitor
         {
             // The previous focus is kept so that a click on the trend that already has focus does
             // not redraw the border or raise TrendFocusChanged.
-            int focusIndex = this.focusTrendIndex;
+            int previousFocusIndex = this.focusTrendIndex;
             if (sender == trendMain)
             {
                 focusTrendIndex = 0;
@@ -922,7 +922,7 @@ namespace MelviRix.WPF.Controls.Monitor
             {
                 focusTrendIndex = 1;
             }
-            if (focusTrendIndex != focusIndex)
+            if (focusTrendIndex != previousFocusIndex)
             {
                 ShowFocusTrendBorder();
                 if (TrendFocusChanged != null)

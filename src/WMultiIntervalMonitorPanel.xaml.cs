@@ -420,7 +420,7 @@ namespace MelviRix.WPF.Controls.Monitor
             WSingleIntervalMonitorPanel panel = GetFocusedMonitorPanel();
             if (panel != null)
             {
-                int monitorGroupNo = panel.GroupNo;
+                int groupNo = panel.GroupNo;
 
                 panel.GetCursor(out cursorA, out cursorB);
             }
@@ -753,8 +753,8 @@ namespace MelviRix.WPF.Controls.Monitor
                     // PageSettings margins and paper sizes are in hundredths of an inch, so
                     // dividing the device DPI by 100 gives device units per layout unit. Example:
                     // a 600 dpi printer gives 6 for both ratios.
-                    float xRatio = (float)gr.DpiX / 100;
-                    float yRatio = (float)gr.DpiY / 100;
+                    float xRatio = gr.DpiX / 100;
+                    float yRatio = gr.DpiY / 100;
                     RectangleF deviceInfoRect = new RectangleF();
                     RectangleF titleRect = new RectangleF();
                     RectangleF chDataRect = new RectangleF();
@@ -1191,20 +1191,20 @@ namespace MelviRix.WPF.Controls.Monitor
                 {
                     legends[i] = "";
                 }
-                SizeF str = gr.MeasureString(legends[i], this.font);
-                if (str.Width > legendWidth)
+                SizeF legendSize = gr.MeasureString(legends[i], this.font);
+                if (legendSize.Width > legendWidth)
                 {
-                    legendWidth = str.Width;
+                    legendWidth = legendSize.Width;
                 }
             }
 
             rect.Y += (Convert.ToInt32(10 * yRatio));
             float gap;
-            string str1 = Resource.IDS_LEGEND;
-            SizeF s = gr.MeasureString(str1, this.font);
-            float str1x = rect.X + (width - s.Width) / 2;
+            string legendTitle = Resource.IDS_LEGEND;
+            SizeF s = gr.MeasureString(legendTitle, this.font);
+            float legendTitleX = rect.X + (width - s.Width) / 2;
             gap = (Convert.ToInt32(10 * yRatio));
-            gr.DrawString(str1, this.font, this.brush, str1x, rect.Y);
+            gr.DrawString(legendTitle, this.font, this.brush, legendTitleX, rect.Y);
 
             gap += (Convert.ToInt32(10 * yRatio));
             int size = Convert.ToInt32(10 * xRatio);
@@ -2398,10 +2398,9 @@ namespace MelviRix.WPF.Controls.Monitor
             double origYMin, origYMax;
             string text;
             bool showDiffInfo;
-            bool ok = DataMarkHelper.TryParseMarkVerticalParam(
+            if (DataMarkHelper.TryParseMarkVerticalParam(
                 markVertical.Param,
-                out waveNo, out origYMin, out origYMax, out text, out showDiffInfo);
-            if (ok)
+                out waveNo, out origYMin, out origYMax, out text, out showDiffInfo))
             {
                 int groupNo = this.GetActiveGroupNo();
 
@@ -2701,29 +2700,29 @@ namespace MelviRix.WPF.Controls.Monitor
 
         private void OnDeleteMark(object sender, RoutedEventArgs e)
         {
-            WSingleIntervalMonitorPanel panel2 = GetFocusedMonitorPanel();
-            if (panel2 != null)
+            WSingleIntervalMonitorPanel panel = GetFocusedMonitorPanel();
+            if (panel != null)
             {
                 long cA, cB;
-                panel2.GetCursor(out cA, out cB);
+                panel.GetCursor(out cA, out cB);
 
-                long s, end;
+                long start, end;
                 // Orders the cursors so that start is never after end, whichever cursor was placed
                 // first.
                 if (cA < cB)
                 {
-                    s = cA;
+                    start = cA;
                     end = cB;
                 }
                 else
                 {
-                    s = cB;
+                    start = cB;
                     end = cA;
                 }
 
                 if (DeleteMarkEvent != null)
                 {
-                    DeleteMarkEvent(this, panel2.MonitorGroupNo, panel2.GroupNo, s, end);
+                    DeleteMarkEvent(this, panel.MonitorGroupNo, panel.GroupNo, start, end);
                 }
             }
         }

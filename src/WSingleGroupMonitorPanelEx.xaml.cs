@@ -401,7 +401,7 @@ namespace MelviRix.WPF.Controls.Monitor
 		/// <param name="flush">Flush</param>
 		public void AddMark(long dataNo, long groupMask, string mark, bool flush = true)
 		{
-			DataMark e = new DataMark() {
+			DataMark dataMark = new DataMark() {
 				MarkNo = -1,
 				dataNo = dataNo,
 				groupMask = groupMask,
@@ -410,8 +410,8 @@ namespace MelviRix.WPF.Controls.Monitor
 				dataTime = DateTime.Now
 			};
 			// markは共通
-			int markNo = mainDisplaySetting.AddMark(e);
-			subDisplaySetting.AddMark(e);
+			int markNo = mainDisplaySetting.AddMark(dataMark);
+			subDisplaySetting.AddMark(dataMark);
 
 			this.trend.AppendMark(markNo, groupMask, dataNo, mark, flush);
 		}

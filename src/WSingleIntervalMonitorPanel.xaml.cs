@@ -73,7 +73,7 @@ namespace MelviRix.WPF.Controls.Monitor
         /// Last visibility passed to SetItemVisibility. It starts as Collapsed, so the first
         /// Visible call switches to the RT tab.
         /// </summary>
-        private Visibility statusPanelCollapsed = Visibility.Collapsed;
+        private Visibility statusItemVisibility = Visibility.Collapsed;
         GroupMonitorType monitorType;
 
         /// <summary>   Gets a value indicating whether this object is history wave. </summary>
@@ -208,11 +208,11 @@ namespace MelviRix.WPF.Controls.Monitor
             {
                 cursorPanel.ActiveCursorCtrl();
             }
-            else if (visibility != statusPanelCollapsed)
+            else if (visibility != statusItemVisibility)
             {
                 cursorPanel.ActiveRTCtrl();
             }
-            statusPanelCollapsed = visibility;
+            statusItemVisibility = visibility;
         }
 
         /// <summary>

@@ -524,9 +524,9 @@ namespace MelviRix.WPF.Controls.Monitor
             dispSetting = setting;
             viewRangeA = -1;
             viewRangeB = -1;
-            int num = setting.groups[groupNo].waves.Length;
-            minArray = new double[num];
-            maxArray = new double[num];
+            int waveCount = setting.groups[groupNo].waves.Length;
+            minArray = new double[waveCount];
+            maxArray = new double[waveCount];
         }
 
         public void Start()
@@ -664,8 +664,8 @@ namespace MelviRix.WPF.Controls.Monitor
                         }
                         // The status byte is split into nibbles. The high nibble gates the min
                         // value and the low nibble gates the max value.
-                        DataStatus validStatus = (DataStatus)((((byte)status) & 0x0F0) >> 4);
-                        DataStatus invalidStatus = (DataStatus)(((byte)status) & 0x00F);
+                        DataStatus minStatus = (DataStatus)((((byte)status) & 0x0F0) >> 4);
+                        DataStatus maxStatus = (DataStatus)(((byte)status) & 0x00F);
                         // Results are grouped by the wave's y-axis number, so waves sharing an
                         // axis widen one common range. Axis numbers outside the wave array are
                         // ignored.
@@ -673,12 +673,12 @@ namespace MelviRix.WPF.Controls.Monitor
                         {
                             // NaN, infinities and the sentinel extremes are excluded so they
                             // cannot pin the scale to an unusable range.
-                            if (validStatus == DataStatus.Normal && valueMin < minArray[ws.yAxis.no] && !double.IsNaN(valueMin) && valueMin != double.MinValue && valueMin != double.MaxValue && !double.IsInfinity(valueMin))
+                            if (minStatus == DataStatus.Normal && valueMin < minArray[ws.yAxis.no] && !double.IsNaN(valueMin) && valueMin != double.MinValue && valueMin != double.MaxValue && !double.IsInfinity(valueMin))
                             {
                                 minArray[ws.yAxis.no] = valueMin;
                             }
 
-                            if (invalidStatus == DataStatus.Normal && valueMax > maxArray[ws.yAxis.no] && !double.IsNaN(valueMax) && valueMax != double.MinValue && valueMax != double.MaxValue && !double.IsInfinity(valueMax))
+                            if (maxStatus == DataStatus.Normal && valueMax > maxArray[ws.yAxis.no] && !double.IsNaN(valueMax) && valueMax != double.MinValue && valueMax != double.MaxValue && !double.IsInfinity(valueMax))
                             {
                                 maxArray[ws.yAxis.no] = valueMax;
                             }

@@ -595,7 +595,7 @@ namespace MelviRix.WPF.Controls.Monitor
         /// </summary>
         private void OnTrendFocused(object sender, RoutedEventArgs e)
         {
-            int index = focusTrendIndex;
+            int previousFocusIndex = focusTrendIndex;
             if (sender == trendMain)
             {
                 focusTrendIndex = 0;
@@ -605,7 +605,7 @@ namespace MelviRix.WPF.Controls.Monitor
                 focusTrendIndex = 1;
             }
 
-            if (focusTrendIndex != index)
+            if (focusTrendIndex != previousFocusIndex)
             {
                 ShowFocusTrendBorder();
 
